@@ -18,7 +18,7 @@ namespace GemChase
         /// </summary>
         public Microsoft.Xna.Framework.Vector3 Position;
         public Microsoft.Xna.Framework.Vector3 Velocity;
-        public Microsoft.Xna.Framework.Graphics.Color Random;
+        public Microsoft.Xna.Framework.Color Random;
         public float Time;
 
         /// <summary>

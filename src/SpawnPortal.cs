@@ -118,7 +118,7 @@ namespace GemChase
             // The world matrix stays identity because Quad.Update writes vertices that are already
             // in world space at Position.
             quadEffect.World = Microsoft.Xna.Framework.Matrix.Identity;
-            quadEffect.DiffuseColor = Microsoft.Xna.Framework.Graphics.Color.White.ToVector3();
+            quadEffect.DiffuseColor = Microsoft.Xna.Framework.Color.White.ToVector3();
             quadEffect.TextureEnabled = true;
             // setup vertex decl for rendering
             quadVertexDecl = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(m_Manager.m_Engine.GraphicsDevice,
