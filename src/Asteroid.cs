@@ -224,30 +224,25 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(this.color.ToVector4());
 
-            effect.Begin(SaveStateMode.SaveState);
             for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
             {
-                effect.CurrentTechnique.Passes[pass].Begin();
+                effect.CurrentTechnique.Passes[pass].Apply();
 
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer,
-                            m_Model.Meshes[j].MeshParts[k].StreamOffset,
-                                m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_Model.Meshes[j].MeshParts[k].BaseVertex, 0,
+                            m_Model.Meshes[j].MeshParts[k].VertexOffset, 0,
                             m_Model.Meshes[j].MeshParts[k].NumVertices,
                                 m_Model.Meshes[j].MeshParts[k].StartIndex,
                                     m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
 
-                effect.CurrentTechnique.Passes[pass].End();
             }
-            effect.End();
         }
     }
 }

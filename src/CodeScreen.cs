@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -157,8 +156,8 @@ namespace GemChase
                 MessageTimer -= 0.1f * ms;
                 // The message fades with the remaining time. For example, a timer of 150 gives
                 // alpha 127.
-                if (CodeAccepted == 2) MessageColor = new Color(0, 255, 0, (byte)(255f * (MessageTimer / 300f))); 
-                if (CodeAccepted == 1) MessageColor = new Color(255, 0, 0, (byte)(255f * (MessageTimer / 300f)));
+                if (CodeAccepted == 2) MessageColor = new Color(0, 255, 0, (int)(255f * (MessageTimer / 300f))); 
+                if (CodeAccepted == 1) MessageColor = new Color(255, 0, 0, (int)(255f * (MessageTimer / 300f)));
             }
 
             if (NextLetterTimer > 0) NextLetterTimer -= 0.1f * ms;
@@ -200,7 +199,7 @@ namespace GemChase
         {
             if (this.IsActive)
             {
-                Color fadecolor = new Color(255, 255, 255, (byte)this.FadeAlpha);
+                Color fadecolor = new Color(255, 255, 255, (int)this.FadeAlpha);
                 spritebatch.Draw(pic, new Vector2(0, 0), fadecolor);
 
                 // The pending letter appears after the confirmed ones, for example "abc" + "d".

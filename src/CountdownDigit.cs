@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -44,7 +43,7 @@ namespace GemChase
             // Alpha runs from 1 to 0 as Size goes from 1 to 6, e.g. Size 3.5 gives 0.5, byte 127.
             Alpha = 1 - (Size - 1) / 5;
 
-            color = new Color(255, 255, 255, (byte)(255 * Alpha));
+            color = new Color(255, 255, 255, (int)(255 * Alpha));
 
             // The scaled half-size offset keeps the text centred as it grows.
             Position.X = 640 - Font.MeasureString(text).X / 2 * Size;

@@ -221,11 +221,8 @@ namespace GemChase
                         FadeAlpha = 0;
                         FadeDir = 0;
 
-                        // The score is appended without sorting here, and InsertHighScore is not
-                        // called. Ordering depends on what the high score screen does with the
-                        // list.
-                        game.Highscores.Add(game.ActScore);
-                        game.SaveHighscoresToDisc();
+                        // Loads the table, adds the score, sorts it best first and saves it.
+                        InsertHighScore();
 
                         game.titlescreen.highscorescreen.FadeIn();
 
@@ -239,7 +236,7 @@ namespace GemChase
         {
             if (IsActive)
             {
-                Color col = new Color(255, 255, 255, (byte)FadeAlpha);
+                Color col = new Color(255, 255, 255, (int)FadeAlpha);
 
                 spritebatch.Draw(pic, new Vector2(0, 0), col);
                 spritebatch.DrawString(font, Name + NewLetter, new Vector2(207, 372), col);

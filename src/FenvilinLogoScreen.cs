@@ -139,7 +139,7 @@ namespace GemChase
             {
                 // A full 1280x720 black overlay. FadeAlpha is clamped to 0–255 before it reaches
                 // the byte cast.
-                spritebatch.Draw(this.game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)this.FadeAlpha));
+                spritebatch.Draw(this.game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)this.FadeAlpha));
             }
             spritebatch.End();
         }

@@ -564,57 +564,49 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int u = 0; u < effect.CurrentTechnique.Passes.Count; u++)
             {
-                effect.CurrentTechnique.Passes[u].Begin();
+                effect.CurrentTechnique.Passes[u].Apply();
 
                 // Draw the 3D model of the fighter's corpse
                 for (int i = 0; i < m_Model.Meshes.Count; i++)
                 {
                     for (int j = 0; j < m_Model.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[i].VertexBuffer, m_Model.Meshes[i].MeshParts[j].StreamOffset,
-                                                                   m_Model.Meshes[i].MeshParts[j].VertexStride);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[i].MeshParts[j].VertexBuffer);
 
-                        m_Manager.Graphics.Indices = m_Model.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.Indices = m_Model.Meshes[i].MeshParts[j].IndexBuffer;
 
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[i].MeshParts[j].BaseVertex, 0,
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[i].MeshParts[j].VertexOffset, 0,
                                                                  m_Model.Meshes[i].MeshParts[j].NumVertices, m_Model.Meshes[i].MeshParts[j].StartIndex,
                                                                  m_Model.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[u].End();
             }
 
-            effect.End();
 
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int u = 0; u < effect.CurrentTechnique.Passes.Count; u++)
             {
-                effect.CurrentTechnique.Passes[u].Begin();
+                effect.CurrentTechnique.Passes[u].Apply();
 
                 // Draw the 3D model of the fighter's wings
                 for (int i = 0; i < m_WingsModel.Meshes.Count; i++)
                 {
                     for (int j = 0; j < m_WingsModel.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_WingsModel.Meshes[i].VertexBuffer, m_WingsModel.Meshes[i].MeshParts[j].StreamOffset,
-                                                                   m_WingsModel.Meshes[i].MeshParts[j].VertexStride);
+                        m_Manager.Graphics.SetVertexBuffer(m_WingsModel.Meshes[i].MeshParts[j].VertexBuffer);
 
-                        m_Manager.Graphics.Indices = m_WingsModel.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.Indices = m_WingsModel.Meshes[i].MeshParts[j].IndexBuffer;
 
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_WingsModel.Meshes[i].MeshParts[j].BaseVertex, 0,
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_WingsModel.Meshes[i].MeshParts[j].VertexOffset, 0,
                                                                  m_WingsModel.Meshes[i].MeshParts[j].NumVertices, m_WingsModel.Meshes[i].MeshParts[j].StartIndex,
                                                                  m_WingsModel.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[u].End();
             }
 
-            effect.End();
         }
     }
 }

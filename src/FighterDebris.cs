@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -114,10 +113,9 @@ namespace GemChase
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
             // SaveState restores the render state changed by the passes.
-            effect.Begin(SaveStateMode.SaveState);
             for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)
             {
-                effect.CurrentTechnique.Passes[j].Begin();
+                effect.CurrentTechnique.Passes[j].Apply();
 
                 for (int i = 0; i < this.m_Model.Meshes.Count; i++)
                 {
@@ -126,19 +124,17 @@ namespace GemChase
                         // Each mesh part is drawn through the shared effect, not the model's own
                         // effects, so its stream offset, base vertex and index range are set by
                         // hand.
-                        m_Manager.Graphics.Vertices[0].SetSource(this.m_Model.Meshes[i].VertexBuffer, this.m_Model.Meshes[i].MeshParts[n].StreamOffset, this.m_Model.Meshes[i].MeshParts[n].VertexStride);
-                        m_Manager.Graphics.Indices = this.m_Model.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(this.m_Model.Meshes[i].MeshParts[n].VertexBuffer);
+                        m_Manager.Graphics.Indices = this.m_Model.Meshes[i].MeshParts[n].IndexBuffer;
 
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            this.m_Model.Meshes[i].MeshParts[n].BaseVertex, 0,
+                            this.m_Model.Meshes[i].MeshParts[n].VertexOffset, 0,
                             this.m_Model.Meshes[i].MeshParts[n].NumVertices,
                             this.m_Model.Meshes[i].MeshParts[n].StartIndex,
                             this.m_Model.Meshes[i].MeshParts[n].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[j].End();
             }
-            effect.End();
         }
     }
 }

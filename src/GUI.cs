@@ -148,7 +148,7 @@ namespace GemChase
                 HeadTalkAnim.Add(m_GUITextures["HeadIdle2_" + i.ToString()]);
             }
 
-            ScoreBoardRT = new RenderTarget2D(game.GraphicsDevice, 512, 512, 1, game.GraphicsDevice.PresentationParameters.BackBufferFormat);
+            ScoreBoardRT = new RenderTarget2D(game.GraphicsDevice, 512, 512, false, game.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
             HeadAnimKind = -1;
             HeadAnimFrame = 0;
             GemOverlayAlpha = 0f;
@@ -414,7 +414,7 @@ namespace GemChase
             Vector3 ScreenPosition = Vector3.Zero;
             for (int i = 0; i < game.ObjectManager.SpawnPortals.Count; i++)
             {
-                if ((game.ObjectManager.SpawnPortals[i] as SpawnPortal).portalType == PortalType.BRICK)
+                if ((game.ObjectManager.SpawnPortals[i] as SpawnPortal).portalType == PortalType.GemPortal)
                     if (!(game.ObjectManager.SpawnPortals[i] as SpawnPortal).CanSpawn)
                     {
                         float distance = Vector3.Distance(game.player.Position, 
@@ -439,7 +439,7 @@ namespace GemChase
                             ArrowRecord record = new ArrowRecord();
                             record.angle = angle;
                             record.position = new Vector2(ScreenPosition.X, ScreenPosition.Y);
-                            record.color = new Color(255, 255, 255, (byte)(Math.Min(100, (distance - 7) * 15)));
+                            record.color = new Color(255, 255, 255, (int)(Math.Min(100, (distance - 7) * 15)));
                             Arrows.Add(record);
                         }
                     }
@@ -565,8 +565,8 @@ namespace GemChase
         /// </summary>
         void RenderScoreBoard(SpriteBatch spriteBatch)
         {
-            game.GraphicsDevice.SetRenderTarget(0, ScoreBoardRT);
-            game.GraphicsDevice.Clear(Color.TransparentBlack);
+            game.GraphicsDevice.SetRenderTarget(ScoreBoardRT);
+            game.GraphicsDevice.Clear(Color.Transparent);
             spriteBatch.Begin();
             spriteBatch.Draw(ScoreboardTex, Vector2.Zero, null, Color.White, 0f, originscoreboard, 0.7f, SpriteEffects.None, 0f);
             spriteBatch.DrawString(ScoreBoardFont, Score, ScorePos,
@@ -577,7 +577,7 @@ namespace GemChase
             spriteBatch.DrawString(ScoreBoardFont, CountDownSeconds, SecondsPos,
                 Color.LightGreen, 0f, secondsorigin, SecondsSize, SpriteEffects.None, 0);
             spriteBatch.End();
-            game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.SetRenderTarget(null);
 
             ScoreBoardsNeedsRenderUpdate = false;
         }
@@ -613,7 +613,7 @@ namespace GemChase
 
             spriteBatch.Draw(OverlayTex, Vector2.Zero, Color.White);
 
-            spriteBatch.Draw(ScoreBoardRT.GetTexture(), ScoreboardPos, null, Color.White, 0f, originscoreboardtex, 1f, SpriteEffects.None, 0f);
+            spriteBatch.Draw(ScoreBoardRT, ScoreboardPos, null, Color.White, 0f, originscoreboardtex, 1f, SpriteEffects.None, 0f);
 
             if (!game.bBonusLevel)
             {
@@ -626,7 +626,7 @@ namespace GemChase
                 // The alpha swings between 0 and 255 along a sine wave, at 0.01 radians per ms.
                 spriteBatch.DrawString(ScoreBoardFont, "BONUS LEVEL",
                     new Vector2(150, 100), 
-                    new Color(50, 250, 50, (byte)((0.5 + (Math.Sin(BonusLevelBlinkTimer) / 2)) * 255)));
+                    new Color(50, 250, 50, (int)((0.5 + (Math.Sin(BonusLevelBlinkTimer) / 2)) * 255)));
             }
 
             spriteBatch.Draw(AlertLampTex, AlertPos, null, Color.White, 0f, new Vector2(64, 64), 0.7f, SpriteEffects.None, 0f);
@@ -664,7 +664,7 @@ namespace GemChase
 
             if(AlertLightTimer > 0f)
                 spriteBatch.Draw(GemOverlay, AlertPos, null,
-                    new Color(255, 0, 0, (byte)AlertAlpha), 0f,
+                    new Color(255, 0, 0, (int)AlertAlpha), 0f,
                     new Vector2(32, 32), 13f, SpriteEffects.None, 0f);
 
             spriteBatch.End();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -40,7 +39,7 @@ namespace GemChase
             Position = position;
             m_Manager = manager;
             m_WorldMatrix = Matrix.Identity;
-            shader = new BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            shader = new BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             CompleteBoundingBox = new BoundingBox();
         }
 
@@ -62,7 +61,7 @@ namespace GemChase
             m_Model.CopyAbsoluteBoneTransformsTo(m_Bones);
 
             m_WorldMatrix = Matrix.Identity;
-            shader = new BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            shader = new BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             ComputeInitialBoundingBox();
         }
 
@@ -79,15 +78,18 @@ namespace GemChase
                 // Vertex count is the buffer size divided by the 32-byte
                 // VertexPositionNormalTexture size, so a 3200-byte buffer reads as 100 vertices.
                 // This holds only if every vertex in the buffer uses that layout.
-                VertexPositionNormalTexture[] vertexData = new VertexPositionNormalTexture[m_Model.Meshes[index].VertexBuffer.SizeInBytes / VertexPositionNormalTexture.SizeInBytes];
-                m_Model.Meshes[index].VertexBuffer.GetData(vertexData);
-
-                Vector3[] vertPositions = new Vector3[vertexData.Length];
-                for (int i = 0; i < vertPositions.Length; i++)
+                for (int part = 0; part < m_Model.Meshes[index].MeshParts.Count; part++)
                 {
-                    vertPositions[i] = vertexData[i].Position;
+                    VertexPositionNormalTexture[] vertexData = new VertexPositionNormalTexture[m_Model.Meshes[index].MeshParts[part].VertexBuffer.VertexCount];
+                    m_Model.Meshes[index].MeshParts[part].VertexBuffer.GetData(0, vertexData, 0, vertexData.Length, m_Model.Meshes[index].MeshParts[part].VertexBuffer.VertexDeclaration.VertexStride);
+
+                    Vector3[] vertPositions = new Vector3[vertexData.Length];
+                    for (int i = 0; i < vertPositions.Length; i++)
+                    {
+                        vertPositions[i] = vertexData[i].Position;
+                    }
+                    CompleteBoundingBox = BoundingBox.CreateMerged(CompleteBoundingBox, BoundingBox.CreateFromPoints(vertPositions));
                 }
-                CompleteBoundingBox = BoundingBox.CreateMerged(CompleteBoundingBox, BoundingBox.CreateFromPoints(vertPositions));
             }
 
             // The box is only shifted by Position. It stays axis-aligned, and the bone transforms
@@ -105,29 +107,23 @@ namespace GemChase
         /// <param name="myDevice"></param>
         protected void DrawBounds(GraphicsDevice myDevice)
         {
-            VertexDeclaration old = myDevice.VertexDeclaration;
             for (int i = 0; i < CollisionRects.Count; i++)
             {
                 // Points and index are rebuilt for each box before drawing, because both fields
                 // are shared by all boxes.
                 BuildBoxCorners(i);
-                myDevice.VertexDeclaration = new VertexDeclaration(myDevice, VertexPositionColor.VertexElements);
                 shader.World = Matrix.Identity;
                 shader.View = m_Manager.m_Engine.cam.View;
                 shader.Projection = m_Manager.m_Engine.cam.Projection;
                 shader.DiffuseColor = Color.Gold.ToVector3();
-                shader.Begin(SaveStateMode.SaveState);
                 for (int j = 0; j < shader.CurrentTechnique.Passes.Count; j++)
                 {
-                    shader.CurrentTechnique.Passes[j].Begin();
+                    shader.CurrentTechnique.Passes[j].Apply();
                     myDevice.DrawUserIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.LineList, points, 0, 8, index, 0, 12);
-                    shader.CurrentTechnique.Passes[j].End();
                 }
-                shader.End();
             }
             // The device's earlier vertex declaration is restored so that later draws are not left
             // with the line layout.
-            myDevice.VertexDeclaration = old;
         }
 
         /// <summary>
@@ -191,26 +187,23 @@ namespace GemChase
             // convention.
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matInverseWorld"].SetValue(inverse);
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer, m_Model.Meshes[j].MeshParts[k].StreamOffset, m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
                         // BaseVertex offsets every index, so each mesh part addresses its own
                         // vertices within the shared buffer.
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].BaseVertex, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].VertexOffset, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -497,8 +497,7 @@ namespace GemChase
         public void DrawDepth(EffectTechnique tech)
         {
             m_SimpleEffect.CurrentTechnique = tech;
-            m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            m_Engine.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             Vector4 eyepos = new Vector4(Cam.Position.X,
                                          Cam.Position.Y,

@@ -87,12 +87,12 @@ namespace GemChase
 
             geteeffecttexture = gateeffecttex;
 
-            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
             quadEffect.DiffuseColor = Color.White.ToVector3();
             quadEffect.TextureEnabled = true;
             
-            quadVertexDecl = new VertexDeclaration(m_Manager.m_Engine.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = VertexPositionNormalTexture.VertexDeclaration;
         }
 
         public void OpenGate()
@@ -172,35 +172,30 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer,
-                            m_Model.Meshes[j].MeshParts[k].StreamOffset, m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
 
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_Model.Meshes[j].MeshParts[k].BaseVertex, 0, m_Model.Meshes[j].MeshParts[k].NumVertices,
+                            m_Model.Meshes[j].MeshParts[k].VertexOffset, 0, m_Model.Meshes[j].MeshParts[k].NumVertices,
                             m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
 
             effect.Parameters["matWorldViewProj"].SetValue(m_RotorWorldMatrix *
                     m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matWorld"].SetValue(m_RotorWorldMatrix);
 
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 for (int j = 0; j < m_RotorModel.Meshes.Count; j++)
                     for (int k = 0; k < m_RotorModel.Meshes[j].MeshParts.Count; k++)
@@ -210,54 +205,46 @@ namespace GemChase
                         // frame.
                         m_RotorWorldMatrix = m_RotorBones[m_RotorModel.Meshes[j].ParentBone.Index] * RotorTranslationMatrix;
 
-                        m_Manager.Graphics.Vertices[0].SetSource(m_RotorModel.Meshes[j].VertexBuffer,
-                            m_RotorModel.Meshes[j].MeshParts[k].StreamOffset, m_RotorModel.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_RotorModel.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_RotorModel.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_RotorModel.Meshes[j].MeshParts[k].IndexBuffer;
 
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_RotorModel.Meshes[j].MeshParts[k].BaseVertex, 0, m_RotorModel.Meshes[j].MeshParts[k].NumVertices,
+                            m_RotorModel.Meshes[j].MeshParts[k].VertexOffset, 0, m_RotorModel.Meshes[j].MeshParts[k].NumVertices,
                             m_RotorModel.Meshes[j].MeshParts[k].StartIndex, m_RotorModel.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
 
         public void DrawGateEffect(SpriteBatch spritebatch)
         {
             // The translucent quad must not write depth, so objects behind it still draw. Every
             // changed render state is restored at the end.
-            m_Manager.Graphics.RenderState.DepthBufferWriteEnable = false;
+            m_Manager.Graphics.DepthStencilState = DepthStencilState.DepthRead;
 
-            bool alphaenabled = m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable;
-            CullMode cellmode = m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode;
+            BlendState alphaenabled = m_Manager.m_Engine.GraphicsDevice.BlendState;
+            RasterizerState cellmode = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
 
-            m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode = CullMode.None;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
-            m_Manager.m_Engine.GraphicsDevice.VertexDeclaration = quadVertexDecl;
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;
 
-            quadEffect.Begin(SaveStateMode.SaveState);
             quadEffect.Texture = geteeffecttexture;
             quadEffect.Alpha = gateAlpha;
             for (int i = 0; i < quadEffect.CurrentTechnique.Passes.Count; i++)
             {
-                quadEffect.CurrentTechnique.Passes[i].Begin();
+                quadEffect.CurrentTechnique.Passes[i].Apply();
 
                 m_Manager.m_Engine.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>
                                 (PrimitiveType.TriangleList, gatequad.Vertices, 0, 4, gatequad.Indexes, 0, 2);
 
-                quadEffect.CurrentTechnique.Passes[i].End();
             }
-            quadEffect.End();
 
-            m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable = alphaenabled;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode = cellmode;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            m_Manager.Graphics.RenderState.DepthBufferWriteEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = alphaenabled;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = cellmode;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             // The countdown number is hidden once a level is complete or its completion timer is
             // running.
@@ -271,10 +258,13 @@ namespace GemChase
                     Position,
                     m_Manager.m_Engine.cam.Projection, m_Manager.m_Engine.cam.View, Matrix.Identity);
 
-                spritebatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 spritebatch.DrawString(m_Manager.m_Engine.scoreFont, ((int)InactivityTimer).ToString(), new Vector2(spritepos.X, spritepos.Y) - measure,
                     new Color(255, 255, 255, 100));
                 spritebatch.End();
+                m_Manager.m_Engine.GraphicsDevice.BlendState = alphaenabled;
+                m_Manager.m_Engine.GraphicsDevice.RasterizerState = cellmode;
+                m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -143,7 +142,7 @@ namespace GemChase
             // left flagged.
             for (int i = 0; i < m_Manager.SpawnPortals.Count; i++)
             {
-                if((m_Manager.SpawnPortals[i] as SpawnPortal).portalType == SpawnPortal.PortalType.GemPortal)
+                if((m_Manager.SpawnPortals[i] as SpawnPortal).portalType == PortalType.GemPortal)
                     (m_Manager.SpawnPortals[i] as SpawnPortal).LastCollected = false;
             }
             Owner.LastCollected = true;
@@ -210,22 +209,19 @@ namespace GemChase
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
             effect.Parameters["ColorMap"].SetValue(m_ColorMap);
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
-            effect.Begin(SaveStateMode.SaveState);
             for (int p = 0; p < effect.CurrentTechnique.Passes.Count; p++)
             {
-                effect.CurrentTechnique.Passes[p].Begin();
+                effect.CurrentTechnique.Passes[p].Apply();
                 for (int i = 0; i < m_Model.Meshes.Count; i++)
                 {
                     for (int j = 0; j < m_Model.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[i].VertexBuffer, m_Model.Meshes[i].MeshParts[j].StreamOffset, m_Model.Meshes[i].MeshParts[j].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[i].IndexBuffer;
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[i].MeshParts[j].BaseVertex, 0, m_Model.Meshes[i].MeshParts[j].NumVertices, m_Model.Meshes[i].MeshParts[j].StartIndex, m_Model.Meshes[i].MeshParts[j].PrimitiveCount);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[i].MeshParts[j].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[i].MeshParts[j].IndexBuffer;
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[i].MeshParts[j].VertexOffset, 0, m_Model.Meshes[i].MeshParts[j].NumVertices, m_Model.Meshes[i].MeshParts[j].StartIndex, m_Model.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[p].End();
             }
-            effect.End();
             // The effect is shared, so the diffuse colour goes back to white and later objects
             // don't pick up this gem's tint.
             effect.Parameters["diffuseColor"].SetValue(Color.White.ToVector4());

@@ -68,7 +68,7 @@ namespace GemChase
             if (IsActive)
             {
                 // Must be called between the caller's Begin and End.
-                spritebatch.Draw(pic, Vector2.Zero, new Color(255,255,255,(byte)FadeAlpha));
+                spritebatch.Draw(pic, Vector2.Zero, new Color(255,255,255,(int)FadeAlpha));
             }
         }
     }

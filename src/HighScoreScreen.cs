@@ -109,12 +109,12 @@ namespace GemChase
             if (IsActive)
             {
                 // Text and picture share FadeAlpha, so they fade together.
-                spritebatch.Draw(pic, new Vector2(75, 0), new Color(255, 255, 255, (byte)(FadeAlpha)));
+                spritebatch.Draw(pic, new Vector2(75, 0), new Color(255, 255, 255, (int)(FadeAlpha)));
 
                 if (ShowNotLoggedIn)
                 {
-                    spritebatch.DrawString(font, "You need to log in with your profile", new Vector2(270, 300), new Color(0, 0, 0, (byte)FadeAlpha));
-                    spritebatch.DrawString(font, "in order to load the high scores", new Vector2(270, 360), new Color(0, 0, 0, (byte)FadeAlpha));
+                    spritebatch.DrawString(font, "You need to log in with your profile", new Vector2(270, 300), new Color(0, 0, 0, (int)FadeAlpha));
+                    spritebatch.DrawString(font, "in order to load the high scores", new Vector2(270, 360), new Color(0, 0, 0, (int)FadeAlpha));
                 }
                 else
                 {
@@ -122,11 +122,11 @@ namespace GemChase
                     {
                         // Subtracting the measured width right-aligns the rank at x 270. Rows are
                         // spaced 29 px apart, starting at y 200.
-                        spritebatch.DrawString(font, (i+1).ToString(), new Vector2(270 - font.MeasureString((i + 1).ToString()).X, 200 + i * 29), new Color(0, 0, 0, (byte)FadeAlpha));
-                        spritebatch.DrawString(font, game.Highscores[i].Name, new Vector2(337, 200 + i * 29), new Color(0, 0, 0, (byte)FadeAlpha));
+                        spritebatch.DrawString(font, (i+1).ToString(), new Vector2(270 - font.MeasureString((i + 1).ToString()).X, 200 + i * 29), new Color(0, 0, 0, (int)FadeAlpha));
+                        spritebatch.DrawString(font, game.Highscores[i].Name, new Vector2(337, 200 + i * 29), new Color(0, 0, 0, (int)FadeAlpha));
                         // Level and score are right-aligned at x 600 and x 738 in the same way.
-                        spritebatch.DrawString(font, game.Highscores[i].Level.ToString(), new Vector2(600 - font.MeasureString(game.Highscores[i].Level.ToString()).X, 200 + i * 29), new Color(0, 0, 0, (byte)FadeAlpha));
-                        spritebatch.DrawString(font, game.Highscores[i].Score.ToString(), new Vector2(738 - font.MeasureString(game.Highscores[i].Score.ToString()).X, 200 + i * 29), new Color(0, 0, 0, (byte)FadeAlpha));
+                        spritebatch.DrawString(font, game.Highscores[i].Level.ToString(), new Vector2(600 - font.MeasureString(game.Highscores[i].Level.ToString()).X, 200 + i * 29), new Color(0, 0, 0, (int)FadeAlpha));
+                        spritebatch.DrawString(font, game.Highscores[i].Score.ToString(), new Vector2(738 - font.MeasureString(game.Highscores[i].Score.ToString()).X, 200 + i * 29), new Color(0, 0, 0, (int)FadeAlpha));
                     }
                 }
             }

@@ -19,8 +19,8 @@ namespace GemChase
         /// <summary>
         /// Both colours start transparent; Update copies FadeAlpha into their alpha every frame.
         /// </summary>
-        Color color = Color.TransparentWhite;
-        Color textcolor = Color.TransparentBlack;
+        Color color = new Color(255, 255, 255, 0);
+        Color textcolor = Color.Transparent;
         SpriteFont font;
         Texture2D pic;
         float FadeAlpha;

@@ -146,9 +146,9 @@ namespace GemChase
                 // Unrotated pictures are placed by their top left corner, while rotated ones use
                 // the picture centre as origin, so pos means a different point in each case.
                 if(Rotation==0)
-                spritebatch.Draw(pic, pos,null,new Color(255,255,255,(byte)FadeAlpha),0.0f,Vector2.Zero,Scale,SpriteEffects.None,0);
+                spritebatch.Draw(pic, pos,null,new Color(255,255,255,(int)FadeAlpha),0.0f,Vector2.Zero,Scale,SpriteEffects.None,0);
                 else
-                    spritebatch.Draw(pic, pos, null, new Color(255, 255, 255, (byte)FadeAlpha), Rotation, new Vector2(pic.Width / 2, pic.Height / 2), Scale, SpriteEffects.None, 0);
+                    spritebatch.Draw(pic, pos, null, new Color(255, 255, 255, (int)FadeAlpha), Rotation, new Vector2(pic.Width / 2, pic.Height / 2), Scale, SpriteEffects.None, 0);
             }
         }
     }

@@ -269,7 +269,7 @@ namespace GemChase
                 // The overlay is drawn only during a fade; after a finished fade-out the screen is
                 // already inactive.
                 if (FadeDir != 0)
-                    spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)FadeAlpha));
+                    spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)FadeAlpha));
                 spritebatch.End();
             }
         }
@@ -432,7 +432,7 @@ namespace GemChase
                     texts[i].Draw(spritebatch);
 
                 if (FadeDir != 0)
-                    spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)FadeAlpha));
+                    spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)FadeAlpha));
                 spritebatch.End();
             }
         }

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 
@@ -77,13 +76,13 @@ namespace GemChase
             Rotation = Vector3.Normalize(new Vector3((float)Math.Cos(direction + (float)Math.PI / 2), (float)Math.Sin(direction + (float)Math.PI / 2), 0));
             quad = new Quad(Vector3.Zero, 0, Vector3.Backward, Vector3.Up, 50.0f, 50.0f, false);
 
-            quadEffect = new BasicEffect(game.GraphicsDevice, null);
+            quadEffect = new BasicEffect(game.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
             quadEffect.DiffuseColor = color.ToVector3();
 
             quadEffect.TextureEnabled = true;
             quadEffect.Texture = Tex;
-            quadVertexDecl = new VertexDeclaration(game.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = VertexPositionNormalTexture.VertexDeclaration;
             CollisionBB = new BoundingBox(Position - BroadBBoxSize, Position + BroadBBoxSize);
         }
 
@@ -176,7 +175,7 @@ namespace GemChase
 
             if (BroadCollision() == true)
             {
-                game.Particles.AddAnimParticle(Particles.ParticleTyp.ptsmallhit, Position + Vector3.Backward * 0.1f, 0, 0, 50, 0, 0.5f);
+                game.Particles.AddAnimParticle(3, Position + Vector3.Backward * 0.1f, 0, 0, 50, 0, 0.5f);
 
                 // Hit sound plays only within 20 units of the player, picking one of two sounds at
                 // random.
@@ -214,22 +213,18 @@ namespace GemChase
                 return;
             // The caller's blend state is saved and restored so enabling alpha blending here does
             // not leak to later draws.
-            var b = game.GraphicsDevice.RenderState.AlphaBlendEnable;
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            game.GraphicsDevice.VertexDeclaration = quadVertexDecl;
-            quadEffect.Begin();
+            var b = game.GraphicsDevice.BlendState;
+            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
             quadEffect.View = game.cam.View;
             quadEffect.Projection = game.cam.Projection;
             
             for (int j = 0; j < quadEffect.CurrentTechnique.Passes.Count; j++)
             {
 
-                quadEffect.CurrentTechnique.Passes[j].Begin();
+                quadEffect.CurrentTechnique.Passes[j].Apply();
                 game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad.Vertices, 0, 4, quad.Indexes, 0, 2);
-                quadEffect.CurrentTechnique.Passes[j].End();
             }
-            quadEffect.End();
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = b;               
+            game.GraphicsDevice.BlendState = b;               
         }
 
 
@@ -243,21 +238,17 @@ namespace GemChase
         {
             if (!IsActive)
                 return;
-            var b = game.GraphicsDevice.RenderState.AlphaBlendEnable;
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            game.GraphicsDevice.VertexDeclaration = quadVertexDecl;
-            effect.Begin();
+            var b = game.GraphicsDevice.BlendState;
+            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
 
             for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)
             {
 
-                effect.CurrentTechnique.Passes[j].Begin();
+                effect.CurrentTechnique.Passes[j].Apply();
                 game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad.Vertices, 0, 4, quad.Indexes, 0, 2);
-                effect.CurrentTechnique.Passes[j].End();
             }
-            effect.End();
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = b;
+            game.GraphicsDevice.BlendState = b;
         }
     }
 }

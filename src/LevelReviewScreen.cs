@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -22,8 +21,8 @@ namespace GemChase
         /// <summary>
         /// All colours start fully transparent. The fade drives their alpha.
         /// </summary>
-        Color color = Color.TransparentWhite;
-        Color textcolor = Color.TransparentBlack;
+        Color color = new Color(255, 255, 255, 0);
+        Color textcolor = Color.Transparent;
         Color textcolor2 = new Color(0,0,255,0);
         Color textcolor3 = new Color(255,0,0,0);
         /// <summary>
@@ -34,7 +33,7 @@ namespace GemChase
         bool PressAVisible = true; float PressAAlpha = 0;
         SoundEffect ScoreSound;
         SoundEffectInstance ScoreInstance;
-        Color PressAColor = Color.TransparentWhite;
+        Color PressAColor = new Color(255, 255, 255, 0);
 
         int Score, TimeLeft, GemsCollected, StationStatus;
         public LevelReviewScreen(ContentManager content, GemChaseGame game, SpriteFont font)

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -26,7 +25,7 @@ namespace GemChase
         int PressABlinkTimer = 1000;
 
         float rotation;
-        Color pressAColor = Color.TransparentWhite;
+        Color pressAColor = new Color(255, 255, 255, 0);
         float rotationTimer;
 
         public bool ShowPressA;
@@ -157,7 +156,7 @@ namespace GemChase
             // FadeAlpha as its alpha.
             if (FadeDir != 0)
             {
-                spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)FadeAlpha));
+                spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)FadeAlpha));
             }
             spritebatch.End();
         }

@@ -20,9 +20,9 @@ namespace GemChase
 
         Vector2 Position;
 
-        public Color color = Color.TransparentBlack;
-        Color selectedColor = Color.TransparentBlack;
-        Color nonselectedColor = Color.TransparentBlack;
+        public Color color = Color.Transparent;
+        Color selectedColor = Color.Transparent;
+        Color nonselectedColor = Color.Transparent;
 
         /// <summary>
         /// If selected, the color interpolation goes in the other direction

@@ -204,11 +204,10 @@ namespace GemChase
             effect.Parameters["ColorMap"].SetValue(m_ColorMap);
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
             {
-                effect.CurrentTechnique.Passes[pass].Begin();
+                effect.CurrentTechnique.Passes[pass].Apply();
 
                 // Draw the model. A model can have multiple meshes, so loop.
                 for (int i = 0; i < m_Model.Meshes.Count; i++)
@@ -216,23 +215,18 @@ namespace GemChase
                     // Give the vertex and index buffer to the graphics card to render.
                     for (int j = 0; j < m_Model.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(
-                        m_Model.Meshes[i].VertexBuffer,
-                        m_Model.Meshes[i].MeshParts[j].StreamOffset,
-                        m_Model.Meshes[i].MeshParts[j].VertexStride);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[i].MeshParts[j].VertexBuffer);
 
-                        m_Manager.Graphics.Indices = m_Model.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.Indices = m_Model.Meshes[i].MeshParts[j].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_Model.Meshes[i].MeshParts[j].BaseVertex, 0,
+                            m_Model.Meshes[i].MeshParts[j].VertexOffset, 0,
                             m_Model.Meshes[i].MeshParts[j].NumVertices,
                             m_Model.Meshes[i].MeshParts[j].StartIndex,
                             m_Model.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
 
                 }
-                effect.CurrentTechnique.Passes[pass].End();
             }
-            effect.End();
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -206,26 +205,23 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
             // SaveState restores the device render state when End is called.
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
                 for (int j = 0; j < m_Model.Meshes.Count; j++)  //for every ModelMesh in the Model's Meshes list
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++) //for every ModelMeshPart of that ModelMesh's MeshParts list
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer, m_Model.Meshes[j].MeshParts[k].StreamOffset, m_Model.Meshes[j].MeshParts[k].VertexStride);     //Set the vertex buffer to the current ModelMeshPart's info
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer; //Set the index buffer to the current ModelMesh's index buffer
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);     //Set the vertex buffer to the current ModelMeshPart's info
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer; //Set the index buffer to the current ModelMesh's index buffer
 
                         //draw the current ModelMeshPart:
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].BaseVertex, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].VertexOffset, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
 
 
                     }
                 }
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -194,7 +194,7 @@ namespace GemChase
         {
             if (IsActive)
             {
-                spritebatch.Draw(pic, new Vector2(0, 0), new Color(255, 255, 255, (byte)FadeAlpha));
+                spritebatch.Draw(pic, new Vector2(0, 0), new Color(255, 255, 255, (int)FadeAlpha));
 
                 //draw entries:
                 for (int i = 0; i < MenuEntrys.Count; i++)

@@ -66,7 +66,7 @@ namespace GemChase
             quad = new Quad(Vector3.Zero, 0, Vector3.Backward, Vector3.Up, 50, 50, false);
             // Each particle owns its BasicEffect, and UnLoadContent disposes it, so every pooled
             // instance holds a GPU resource for the pool's whole life.
-            quadEffect = new BasicEffect(psystem.game.GraphicsDevice, null);
+            quadEffect = new BasicEffect(psystem.game.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
             quadEffect.TextureEnabled = true;
             quadEffect.Texture = psystem.ParticleTex;
@@ -194,7 +194,6 @@ namespace GemChase
         {
             // The view and projection are read from the camera on every draw, so particles follow
             // camera movement without being re-added.
-            quadEffect.Begin();
             quadEffect.View = psystem.game.cam.View;
             quadEffect.DiffuseColor = color.ToVector3();
             quadEffect.Projection = psystem.game.cam.Projection;
@@ -207,11 +206,9 @@ namespace GemChase
 
             foreach (EffectPass pass in quadEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 psystem.game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad.Vertices, 0, 4, quad.Indexes, 0, 2);
-                pass.End();
             }
-            quadEffect.End();
         }
     }
 
@@ -322,7 +319,6 @@ namespace GemChase
 
         public override void Draw()
         {
-            quadEffect.Begin();
             quadEffect.View = psystem.game.cam.View;
             quadEffect.DiffuseColor = color.ToVector3();
             quadEffect.Projection = psystem.game.cam.Projection;
@@ -332,11 +328,9 @@ namespace GemChase
 
             foreach (EffectPass pass in quadEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 psystem.game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad.Vertices, 0, 4, quad.Indexes, 0, 2);
-                pass.End();
             }
-            quadEffect.End();
         }
     }
 
@@ -501,7 +495,7 @@ namespace GemChase
             particles = new List<BaseParticle>();
             deadparticles = new List<BaseParticle>();
             uIParticles = new List<UIParticle>();
-            quadVertexDecl = new VertexDeclaration(game.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = new VertexDeclaration(VertexPositionNormalTexture.VertexDeclaration.GetVertexElements());
         }
 
         /// <summary>
@@ -1049,22 +1043,15 @@ namespace GemChase
         public void Draw()
         {
             
-            game.GraphicsDevice.VertexDeclaration = quadVertexDecl;
-            game.GraphicsDevice.RenderState.DepthBufferEnable = true;
             // Depth is tested but not written, so transparent quads do not hide one another. Depth
             // writing is switched back on after drawing.
-            game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            game.GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
-
-            game.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
             for (int i = 0; i < particles.Count; i++)
                 particles[i].Draw();
-            game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
 
         /// <summary>

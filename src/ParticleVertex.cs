@@ -4,7 +4,7 @@ namespace GemChase
     /// <summary>
     /// Point particle vertex layout.
     /// </summary>
-    struct ParticleVertex
+    struct ParticleVertex : Microsoft.Xna.Framework.Graphics.IVertexType
     {
         /// <summary>
         /// Size of a single vertex instance in bytes.
@@ -27,15 +27,22 @@ namespace GemChase
         /// </summary>
         public static readonly Microsoft.Xna.Framework.Graphics.VertexElement[] VertexElements = new Microsoft.Xna.Framework.Graphics.VertexElement[]
         {
-            new Microsoft.Xna.Framework.Graphics.VertexElement(0, 0, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Vector3,
-            Microsoft.Xna.Framework.Graphics.VertexElementMethod.Default, Microsoft.Xna.Framework.Graphics.VertexElementUsage.Position, 0),
-            new Microsoft.Xna.Framework.Graphics.VertexElement(0, 12, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Vector3,
-            Microsoft.Xna.Framework.Graphics.VertexElementMethod.Default, Microsoft.Xna.Framework.Graphics.VertexElementUsage.Normal, 0),
-            new Microsoft.Xna.Framework.Graphics.VertexElement(0, 24, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Color,
-            Microsoft.Xna.Framework.Graphics.VertexElementMethod.Default, Microsoft.Xna.Framework.Graphics.VertexElementUsage.Color, 0),
-            new Microsoft.Xna.Framework.Graphics.VertexElement(0, 28, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Single,
-            Microsoft.Xna.Framework.Graphics.VertexElementMethod.Default, Microsoft.Xna.Framework.Graphics.VertexElementUsage.TextureCoordinate, 0)
+            new Microsoft.Xna.Framework.Graphics.VertexElement(0, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Vector3,
+            Microsoft.Xna.Framework.Graphics.VertexElementUsage.Position, 0),
+            new Microsoft.Xna.Framework.Graphics.VertexElement(12, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Vector3,
+            Microsoft.Xna.Framework.Graphics.VertexElementUsage.Normal, 0),
+            new Microsoft.Xna.Framework.Graphics.VertexElement(24, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Color,
+            Microsoft.Xna.Framework.Graphics.VertexElementUsage.Color, 0),
+            new Microsoft.Xna.Framework.Graphics.VertexElement(28, Microsoft.Xna.Framework.Graphics.VertexElementFormat.Single,
+            Microsoft.Xna.Framework.Graphics.VertexElementUsage.TextureCoordinate, 0)
         };
+
+        public static readonly Microsoft.Xna.Framework.Graphics.VertexDeclaration VertexDeclaration = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(VertexElements);
+
+        Microsoft.Xna.Framework.Graphics.VertexDeclaration Microsoft.Xna.Framework.Graphics.IVertexType.VertexDeclaration
+        {
+            get { return VertexDeclaration; }
+        }
     }
     #endregion
 }

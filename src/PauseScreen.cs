@@ -237,7 +237,7 @@ namespace GemChase
                     }
                    
                     if ( HelpScreenAlpha > 0 )
-					spritebatch.Draw(HelpScreenTex, Vector2.Zero, new Color(255,255,255,(byte)HelpScreenAlpha));
+					spritebatch.Draw(HelpScreenTex, Vector2.Zero, new Color(255,255,255,(int)HelpScreenAlpha));
 
                 spritebatch.End();
             }

@@ -12,6 +12,7 @@ namespace GemChase
         ptHealth,
         pt50Pts,
         pt100pts,
-        ptXtrLife
+        ptXtrLife,
+        ptGem
     }
 }

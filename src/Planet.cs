@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -53,7 +52,7 @@ namespace GemChase
             // the glow extends past its edge.
             quad = new Quad(Position, -1, Vector3.Backward, Vector3.Up, 400.0f, 400.0f, false);
 
-            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
 
             // Each planet picks white or green atmosphere tint at random, about half the time
@@ -64,7 +63,7 @@ namespace GemChase
                 quadEffect.DiffuseColor = Color.Green.ToVector3();
 
             quadEffect.TextureEnabled = true;
-            quadVertexDecl = new VertexDeclaration(m_Manager.m_Engine.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = VertexPositionNormalTexture.VertexDeclaration;
         }
 
         public override void Update(GameTime gameTime)
@@ -135,18 +134,14 @@ namespace GemChase
             effect.Parameters["LightDirection"].SetValue(new Vector3(m_Manager.LightPosition.X, m_Manager.LightPosition.Y, m_Manager.LightPosition.Z));
             // The previous vertex declaration is saved because the quad needs its own and later
             // draws expect the old one back.
-            var oldVD = m_Manager.m_Engine.GraphicsDevice.VertexDeclaration;
-            m_Manager.m_Engine.GraphicsDevice.VertexDeclaration = quadVertexDecl;
             quadEffect.EnableDefaultLighting();
 
             // Depth testing is off so the atmosphere quad is never hidden by the planet it sits
             // around.
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = false;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
             // SaveState lets BasicEffect restore the render states its passes change when End is
             // called.
-            quadEffect.Begin(SaveStateMode.SaveState);
             quadEffect.Texture = atmosphere;
             // Low alpha keeps the atmosphere a faint overlay over the planet.
             quadEffect.Alpha = 0.2f;
@@ -155,16 +150,13 @@ namespace GemChase
             
             for (int j = 0; j < quadEffect.CurrentTechnique.Passes.Count; j++)
             {
-                quadEffect.CurrentTechnique.Passes[j].Begin();
+                quadEffect.CurrentTechnique.Passes[j].Apply();
                 m_Manager.m_Engine.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad.Vertices, 0, 4, quad.Indexes, 0, 2);
-                quadEffect.CurrentTechnique.Passes[j].End();
             }
-            quadEffect.End();
             // Restores depth testing and the shared render states expected by the following draws.
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            m_Manager.m_Engine.GraphicsDevice.VertexDeclaration = oldVD;
-            m_Manager.Graphics.RenderState.AlphaBlendEnable = false;
-            m_Manager.Graphics.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            m_Manager.Graphics.BlendState = BlendState.Opaque;
+            m_Manager.Graphics.RasterizerState = RasterizerState.CullCounterClockwise;
         }
     }
 }

@@ -1198,36 +1198,31 @@ namespace GemChase
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
             //effect per technique
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; ++i)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 //Drawing
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer,
-                        m_Model.Meshes[j].MeshParts[k].StreamOffset,
-                        m_Model.Meshes[j].MeshParts[k].VertexStride);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
 
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 
-                        m_Model.Meshes[j].MeshParts[k].BaseVertex, 
+                        m_Model.Meshes[j].MeshParts[k].VertexOffset, 
                         0, 
                         m_Model.Meshes[j].MeshParts[k].NumVertices, 
                         m_Model.Meshes[j].MeshParts[k].StartIndex, 
                         m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
 
             // Alpha blending is turned on for the overlay and is not turned back off in this
             // method.
-            m_Manager.Graphics.RenderState.AlphaBlendEnable = true;
+            m_Manager.Graphics.BlendState = BlendState.AlphaBlend;
             foreach (ModelMesh meshtop in m_ModelTop.Meshes)
             {
                 foreach (BasicEffect beffect in meshtop.Effects)
@@ -1260,33 +1255,28 @@ namespace GemChase
             effect.Parameters["matInverseWorld"].SetValue(worldMatrixInverted);
             
             //effect per tehcnique
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; ++i)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 //drawing 
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer,
-                        m_Model.Meshes[j].MeshParts[k].StreamOffset,
-                        m_Model.Meshes[j].MeshParts[k].VertexStride);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
 
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 
-                        m_Model.Meshes[j].MeshParts[k].BaseVertex, 
+                        m_Model.Meshes[j].MeshParts[k].VertexOffset, 
                         0, 
                         m_Model.Meshes[j].MeshParts[k].NumVertices, 
                         m_Model.Meshes[j].MeshParts[k].StartIndex, 
                         m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[i].End();
             }
             //end of effect
-            effect.End();
         }
     }
 }

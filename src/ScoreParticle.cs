@@ -174,7 +174,7 @@ namespace GemChase
             {
                 // The colour is fixed and only the alpha follows FadeAlpha.
                 spritebatch.DrawString(owner.font, text, pos,
-                    new Color(50, 0, 0, (byte)FadeAlpha));
+                    new Color(50, 0, 0, (int)FadeAlpha));
             }
         }
 
@@ -266,7 +266,7 @@ namespace GemChase
             if (IsActive)
             {
                 spritebatch.Draw(pic, new Vector2(0, 0),
-                    new Color(255, 255, 255, (byte)FadeAlpha));
+                    new Color(255, 255, 255, (int)FadeAlpha));
             }
         }
 

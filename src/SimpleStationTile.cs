@@ -504,27 +504,24 @@ namespace GemChase
             effect.Parameters["ColorMap"].SetValue(m_ColorMap);
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
 
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
                     for (int k = 0; k < m_Model.Meshes[j].MeshParts.Count; k++)
                     {
                         // Each mesh part is bound and drawn with its own stream offset and base
                         // vertex, because parts share one vertex buffer per mesh.
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer, m_Model.Meshes[j].MeshParts[k].StreamOffset, m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
 
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].BaseVertex, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].VertexOffset, 0, m_Model.Meshes[j].MeshParts[k].NumVertices, m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -114,15 +114,14 @@ namespace GemChase
                 Microsoft.Xna.Framework.Vector3.Backward, Microsoft.Xna.Framework.Vector3.Up,
                 2f, 2f, false);
             // set effect parameters
-            quadEffect = new Microsoft.Xna.Framework.Graphics.BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            quadEffect = new Microsoft.Xna.Framework.Graphics.BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             // The world matrix stays identity because Quad.Update writes vertices that are already
             // in world space at Position.
             quadEffect.World = Microsoft.Xna.Framework.Matrix.Identity;
             quadEffect.DiffuseColor = Microsoft.Xna.Framework.Color.White.ToVector3();
             quadEffect.TextureEnabled = true;
             // setup vertex decl for rendering
-            quadVertexDecl = new Microsoft.Xna.Framework.Graphics.VertexDeclaration(m_Manager.m_Engine.GraphicsDevice,
-                Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture.VertexDeclaration;
 
             // setup gem models
             for (int i = 1; i < 7; ++i)
@@ -351,33 +350,29 @@ namespace GemChase
         public override void Draw(Microsoft.Xna.Framework.Graphics.Effect effect)
         {
             /// Render the portal as quad, must be done after updating the quads
-            m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode = Microsoft.Xna.Framework.Graphics.CullMode.None;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = Microsoft.Xna.Framework.Graphics.RasterizerState.CullNone;
             // Culling is off so the quad shows from both sides. Alpha blending uses the
             // transparency of the portal texture.
-            m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_Manager.m_Engine.GraphicsDevice.VertexDeclaration = quadVertexDecl;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.AlphaBlend;
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;
             quadEffect.EnableDefaultLighting();
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
 
-            quadEffect.Begin(Microsoft.Xna.Framework.Graphics.SaveStateMode.SaveState);
             quadEffect.Texture = portaltexture;
             // don't disable the depthbuffer, as we might render the portal over the
             // player and the timer/text
             quadEffect.Alpha = 1f;
             for (int i = 0; i < quadEffect.CurrentTechnique.Passes.Count; ++i)
             {
-                quadEffect.CurrentTechnique.Passes[i].Begin();
+                quadEffect.CurrentTechnique.Passes[i].Apply();
                 // Four vertices and two triangles make up the quad.
                 m_Manager.m_Engine.GraphicsDevice.DrawUserIndexedPrimitives<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture>
                     (Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
                     portalquad.Vertices, 0, 4,
                     portalquad.Indexes, 0, 2);
-                quadEffect.CurrentTechnique.Passes[i].End();
             }
-            quadEffect.End();
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
         }
 
         /// <summary>

@@ -110,23 +110,20 @@ namespace GemChase
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
             // SaveState restores the device states the passes change once End is called.
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
                 for (int j = 0; j < m_Model.Meshes.Count; ++j)
                 {
                     for (int x = 0; x < m_Model.Meshes[j].MeshParts.Count; ++x)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer, m_Model.Meshes[j].MeshParts[x].StreamOffset, m_Model.Meshes[j].MeshParts[x].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
-                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[x].BaseVertex, 0, m_Model.Meshes[j].MeshParts[x].NumVertices, m_Model.Meshes[j].MeshParts[x].StartIndex, m_Model.Meshes[j].MeshParts[x].PrimitiveCount);
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[x].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[x].IndexBuffer;
+                        m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[x].VertexOffset, 0, m_Model.Meshes[j].MeshParts[x].NumVertices, m_Model.Meshes[j].MeshParts[x].StartIndex, m_Model.Meshes[j].MeshParts[x].PrimitiveCount);
                     }
                 }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -105,10 +105,9 @@ namespace GemChase
             effect.Parameters["vecLightDir"].SetValue(m_Manager.LightPosition);
             
             // SaveState restores the device render state when End is called.
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 for (int j = 0; j < m_Model.Meshes.Count; j++)
                 {
@@ -116,16 +115,14 @@ namespace GemChase
                     {
                         // Each mesh part is bound with its own offset and stride before its
                         // indexed triangles are drawn.
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[j].VertexBuffer, m_Model.Meshes[j].MeshParts[k].StreamOffset, m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
-                        m_Manager.Graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].BaseVertex, 0, m_Model.Meshes[j].MeshParts[k].NumVertices,
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
+                        m_Manager.Graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, m_Model.Meshes[j].MeshParts[k].VertexOffset, 0, m_Model.Meshes[j].MeshParts[k].NumVertices,
                             m_Model.Meshes[j].MeshParts[k].StartIndex, m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -83,12 +83,12 @@ namespace GemChase
             flashtexture = flashtex;
 
 
-            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice, null);
+            quadEffect = new BasicEffect(m_Manager.m_Engine.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
             quadEffect.DiffuseColor = Color.White.ToVector3();
             quadEffect.TextureEnabled = true;
 
-            quadVertexDecl = new VertexDeclaration(m_Manager.m_Engine.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = VertexPositionNormalTexture.VertexDeclaration;
 
             // -1 means no flash is playing; Update and DrawPortalEffect skip the flash while the
             // frame is negative.
@@ -204,31 +204,26 @@ namespace GemChase
 
             // SaveState restores the device state when End is called, so the shader's state
             // changes do not reach later draws.
-            effect.Begin(SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 // Pass the transform matrix world and normal mapping into HLSL shader
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
 
                 for (int meshCounter = 0; meshCounter < m_Model.Meshes.Count; meshCounter++)
                 {
                     for (int partCounter = 0; partCounter < m_Model.Meshes[meshCounter].MeshParts.Count; partCounter++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[meshCounter].VertexBuffer,
-                                                                  m_Model.Meshes[meshCounter].MeshParts[partCounter].StreamOffset,
-                                                                  m_Model.Meshes[meshCounter].MeshParts[partCounter].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[meshCounter].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[meshCounter].MeshParts[partCounter].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[meshCounter].MeshParts[partCounter].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                                                                  m_Model.Meshes[meshCounter].MeshParts[partCounter].BaseVertex, 0,
+                                                                  m_Model.Meshes[meshCounter].MeshParts[partCounter].VertexOffset, 0,
                                                                   m_Model.Meshes[meshCounter].MeshParts[partCounter].NumVertices,
                                                                   m_Model.Meshes[meshCounter].MeshParts[partCounter].StartIndex,
                                                                   m_Model.Meshes[meshCounter].MeshParts[partCounter].PrimitiveCount);
                     }
                 }
 
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
 
         /// <summary>
@@ -361,15 +356,14 @@ namespace GemChase
         /// </summary>
         public void DrawPortalEffect()
         {
-            m_Manager.Graphics.RenderState.DepthBufferWriteEnable = false;
+            m_Manager.Graphics.DepthStencilState = DepthStencilState.DepthRead;
 
-            bool temp = m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable;
-            CullMode temp2 = m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode;
+            BlendState temp = m_Manager.m_Engine.GraphicsDevice.BlendState;
+            RasterizerState temp2 = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
             // No culling, so the quad can be seen from both sides.
-            m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode = CullMode.None;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
-            m_Manager.m_Engine.GraphicsDevice.VertexDeclaration = quadVertexDecl;
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;
 
@@ -377,45 +371,38 @@ namespace GemChase
             // turned back on before the portal quad is drawn.
             if (FlashAnimFrame >= 0f) // Flash
             {
-                m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = false;
+                m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
-                quadEffect.Begin(SaveStateMode.SaveState);
                 quadEffect.Texture = flashtexture;
                 quadEffect.Alpha = FlashAlpha;
                 for (int i = 0; i < quadEffect.CurrentTechnique.Passes.Count; i++)
                 {
-                    quadEffect.CurrentTechnique.Passes[i].Begin();
+                    quadEffect.CurrentTechnique.Passes[i].Apply();
 
                     m_Manager.m_Engine.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, flashquad.Vertices,
                                                                                                     0, 4,
                                                                                                     flashquad.Indexes, 0, 2);
 
-                    quadEffect.CurrentTechnique.Passes[i].End();
                 }
-                quadEffect.End();
 
-                m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             }
 
-            quadEffect.Begin(SaveStateMode.SaveState);
             quadEffect.Texture = portaltexture;
             quadEffect.Alpha = portalAlpha;
             for (int i = 0; i < quadEffect.CurrentTechnique.Passes.Count; i++)
             {
-                quadEffect.CurrentTechnique.Passes[i].Begin();
+                quadEffect.CurrentTechnique.Passes[i].Apply();
 
                 m_Manager.m_Engine.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, portalquad.Vertices,
                                                                                                 0, 4,
                                                                                                 portalquad.Indexes, 0, 2);
 
-                quadEffect.CurrentTechnique.Passes[i].End();
             }
-            quadEffect.End();
 
-            m_Manager.m_Engine.GraphicsDevice.RenderState.AlphaBlendEnable = temp;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.CullMode = temp2;
-            m_Manager.m_Engine.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            m_Manager.Graphics.RenderState.DepthBufferWriteEnable = true;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = temp;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = temp2;
+            m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -251,9 +250,15 @@ namespace GemChase
                     m_Manager.m_Engine.cam.Projection,
                     m_Manager.m_Engine.cam.View,
                     Matrix.Identity);
-                spritebatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                BlendState blendstate = m_Manager.m_Engine.GraphicsDevice.BlendState;
+                DepthStencilState depthstate = m_Manager.m_Engine.GraphicsDevice.DepthStencilState;
+                RasterizerState rasterizerstate = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 spritebatch.DrawString(m_Manager.m_Engine.scoreFont, ((int)ActivityTimer).ToString(), new Vector2(position.X, position.Y) - size, new Color(255, 155, 155, 220));
                 spritebatch.End();
+                m_Manager.m_Engine.GraphicsDevice.BlendState = blendstate;
+                m_Manager.m_Engine.GraphicsDevice.DepthStencilState = depthstate;
+                m_Manager.m_Engine.GraphicsDevice.RasterizerState = rasterizerstate;
             }
         }
 
@@ -268,59 +273,49 @@ namespace GemChase
             
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
             effect.Parameters["vecLightDir"].SetValue(m_Manager.LightPosition);
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int p = 0; p < effect.CurrentTechnique.Passes.Count; p++)
             {
-                effect.CurrentTechnique.Passes[p].Begin();
+                effect.CurrentTechnique.Passes[p].Apply();
 
                 for (int i = 0; i < m_Model.Meshes.Count; i++)
                 {
                     for (int j = 0; j < m_Model.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_Model.Meshes[i].VertexBuffer,
-                            m_Model.Meshes[i].MeshParts[j].StreamOffset,
-                            m_Model.Meshes[i].MeshParts[j].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[i].MeshParts[j].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[i].MeshParts[j].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_Model.Meshes[i].MeshParts[j].BaseVertex, 0,
+                            m_Model.Meshes[i].MeshParts[j].VertexOffset, 0,
                            m_Model.Meshes[i].MeshParts[j].NumVertices,
                            m_Model.Meshes[i].MeshParts[j].StartIndex,
                            m_Model.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[p].End();
             }
-            effect.End();
             // Recoil translation comes first so sin(ShootShock) slides the barrel up to half a
             // unit along its own axis before both rotations and the cannon offset apply.
             m_WorldMatrix = Matrix.CreateTranslation(Vector3.Left * ((float)Math.Sin(ShootShock) * 0.5f)) * Matrix.CreateRotationZ(ZRotation) * Matrix.CreateRotationZ(CannonRotation) * Matrix.CreateTranslation(CannonPosition);
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matWorld"].SetValue(m_WorldMatrix);
-            effect.Begin(SaveStateMode.SaveState);
 
             for (int p = 0; p < effect.CurrentTechnique.Passes.Count; p++)
             {
-                effect.CurrentTechnique.Passes[p].Begin();
+                effect.CurrentTechnique.Passes[p].Apply();
 
                 for (int i = 0; i < m_CannonModel.Meshes.Count; i++)
                 {
                     for (int j = 0; j < m_CannonModel.Meshes[i].MeshParts.Count; j++)
                     {
-                        m_Manager.Graphics.Vertices[0].SetSource(m_CannonModel.Meshes[i].VertexBuffer,
-                            m_CannonModel.Meshes[i].MeshParts[j].StreamOffset,
-                            m_CannonModel.Meshes[i].MeshParts[j].VertexStride);
-                        m_Manager.Graphics.Indices = m_CannonModel.Meshes[i].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_CannonModel.Meshes[i].MeshParts[j].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_CannonModel.Meshes[i].MeshParts[j].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                            m_CannonModel.Meshes[i].MeshParts[j].BaseVertex, 0,
+                            m_CannonModel.Meshes[i].MeshParts[j].VertexOffset, 0,
                            m_CannonModel.Meshes[i].MeshParts[j].NumVertices,
                            m_CannonModel.Meshes[i].MeshParts[j].StartIndex,
                            m_CannonModel.Meshes[i].MeshParts[j].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[p].End();
             }
-            effect.End();
 
         }
 

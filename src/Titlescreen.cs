@@ -28,8 +28,8 @@ namespace GemChase
 		bool PressStartVisible = true;		// ein/aus-blinken
 		int PressStartBlinkTimer = 1000;
 		float PressStartAlpha = 0;
-		Color pressStartColor = Color.TransparentWhite;
-		Color HelpColor  = Color.TransparentWhite;
+		Color pressStartColor = new Color(255, 255, 255, 0);
+		Color HelpColor  = new Color(255, 255, 255, 0);
 		
 		float alienrotationfactor = 0.0001f;				// u planet rotation
 		Vector2 alienPosition = new Vector2(-200, 0);		// position des aliens

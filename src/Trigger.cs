@@ -155,10 +155,9 @@ namespace GemChase
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
             // SaveState restores the device render states when End is called.
-            effect.Begin(Microsoft.Xna.Framework.Graphics.SaveStateMode.SaveState);
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; ++i)
             {
-                effect.CurrentTechnique.Passes[i].Begin();
+                effect.CurrentTechnique.Passes[i].Apply();
                 for (int j = 0; j < m_Model.Meshes.Count; ++j)
                 {
                     // pass the VB and IB once, then render
@@ -166,23 +165,18 @@ namespace GemChase
                     {
                         // The vertex source and index buffer are set again for every mesh part,
                         // because each part may use its own stream offset and stride.
-                        m_Manager.Graphics.Vertices[0].SetSource(
-                            m_Model.Meshes[j].VertexBuffer,
-                            m_Model.Meshes[j].MeshParts[k].StreamOffset,
-                            m_Model.Meshes[j].MeshParts[k].VertexStride);
-                        m_Manager.Graphics.Indices = m_Model.Meshes[j].IndexBuffer;
+                        m_Manager.Graphics.SetVertexBuffer(m_Model.Meshes[j].MeshParts[k].VertexBuffer);
+                        m_Manager.Graphics.Indices = m_Model.Meshes[j].MeshParts[k].IndexBuffer;
                         m_Manager.Graphics.DrawIndexedPrimitives(
                             Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
-                            m_Model.Meshes[j].MeshParts[k].BaseVertex,
+                            m_Model.Meshes[j].MeshParts[k].VertexOffset,
                             0,
                             m_Model.Meshes[j].MeshParts[k].NumVertices,
                             m_Model.Meshes[j].MeshParts[k].StartIndex,
                             m_Model.Meshes[j].MeshParts[k].PrimitiveCount);
                     }
                 }
-                effect.CurrentTechnique.Passes[i].End();
             }
-            effect.End();
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -22,7 +21,7 @@ namespace GemChase
         {
             this.HasNormalMap = false;
             this.CollisionResponse = false;
-            basicEffect = new BasicEffect(manager.Graphics, null);
+            basicEffect = new BasicEffect(manager.Graphics);
             basicEffect.TextureEnabled = true;
         }
 
@@ -38,7 +37,7 @@ namespace GemChase
         {
             // Faces are drawn whatever their winding. Afterwards culling is set back to the XNA
             // default of counter-clockwise.
-            m_Manager.Graphics.RenderState.CullMode = CullMode.None;
+            m_Manager.Graphics.RasterizerState = RasterizerState.CullNone;
             foreach (ModelMesh mesh in m_Model.Meshes)
             {
                 // Every effect on the model must be a BasicEffect, or this cast throws.
@@ -54,7 +53,7 @@ namespace GemChase
                 }
                 mesh.Draw();
             }
-            m_Manager.Graphics.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            m_Manager.Graphics.RasterizerState = RasterizerState.CullCounterClockwise;
         }
     }
 }

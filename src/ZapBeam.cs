@@ -38,13 +38,13 @@ namespace GemChase
             texture = Tex;
             quad = new Quad(Vector3.Zero, 0, Vector3.Backward, Vector3.Up, 50, 50, false);
 
-            quadEffect = new BasicEffect(game.GraphicsDevice, null);
+            quadEffect = new BasicEffect(game.GraphicsDevice);
             quadEffect.World = Matrix.Identity;
             quadEffect.DiffuseColor = color.ToVector3();
             quadEffect.TextureEnabled = true;
             quadEffect.Texture = Tex;
 
-            quadVertexDecl = new VertexDeclaration(game.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            quadVertexDecl = VertexPositionNormalTexture.VertexDeclaration;
 
             Rotation = Vector3.Normalize(new Vector3(
                 (float)Math.Cos(direction + MathHelper.PiOver2),
@@ -191,27 +191,23 @@ namespace GemChase
                 return;
             // The blend state is saved and restored so that drawing the beam does not change the
             // render state for later draws.
-            bool tmpAlphaBlend = game.GraphicsDevice.RenderState.AlphaBlendEnable;
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            BlendState tmpAlphaBlend = game.GraphicsDevice.BlendState;
+            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
-            game.GraphicsDevice.VertexDeclaration = quadVertexDecl;
-            quadEffect.Begin();
             quadEffect.View = game.cam.View;
             quadEffect.Projection = game.cam.Projection;
             quadEffect.Alpha = Alpha;
 
             for (int i = 0; i < quadEffect.CurrentTechnique.Passes.Count; i++)
             {
-                quadEffect.CurrentTechnique.Passes[i].Begin();
+                quadEffect.CurrentTechnique.Passes[i].Apply();
                 // These are 4 vertices and 2 triangles: one textured quad per pass.
                 game.GraphicsDevice.DrawUserIndexedPrimitives
                 (PrimitiveType.TriangleList, quad.Vertices, 0, 4,
                     quad.Indexes, 0, 2);
 
-                quadEffect.CurrentTechnique.Passes[i].End();
             }
-            quadEffect.End();
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = tmpAlphaBlend;
+            game.GraphicsDevice.BlendState = tmpAlphaBlend;
         }
     }
 }
