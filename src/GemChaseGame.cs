@@ -57,6 +57,7 @@ namespace GemChase
         RenderTarget2D sceneTarget, shockTarget;
 
         const float CAMERA_DISTANCE = 25;
+        const float MOTHERSHIP_DEPTH = 200;
         const float LEVEL_COMPLETE_DELAY = 3000;
         /// <summary>
         /// A meteor shower starts on average once in this many ms of play.
@@ -550,9 +551,10 @@ namespace GemChase
                         new Vector3(Value(v, 0, 0), -Value(v, 1, 0), 0) / 1000f));
                     break;
                 case MapTiles.Mothership:
-                    // Values: destination cell x and y, fighter count.
+                    // Values: destination cell x and y, fighter count. The ship hangs far behind the
+                    // station's plane, out of the way of what flies there; its fighters come forward.
                     ObjectManager.AddObject(new Mothership(ObjectManager, Content.Load<Model>("Models/Enemys/Mothership"), m_ColorMaps["mothership"], m_NormalMaps["mothershipnm"],
-                        position, new Vector3(Value(v, 0, x), -Value(v, 1, y), position.Z), Value(v, 2, 5)));
+                        position + Vector3.Forward * MOTHERSHIP_DEPTH, new Vector3(Value(v, 0, x), -Value(v, 1, y), -MOTHERSHIP_DEPTH), Value(v, 2, 5)));
                     break;
                 case MapTiles.Magnet:
                     Magnets[y, x] = 1;
