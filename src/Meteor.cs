@@ -124,6 +124,7 @@ namespace GemChase
             this.Position = position;
             this.Velocity = velocity;
             this.IsAlive = true;            
+            this.Life = 10;
         }
 
         public override void Update(GameTime gameTime)

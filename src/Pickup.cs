@@ -122,7 +122,7 @@ namespace GemChase
             pickupType = (PickupType)pickuptype;
             
             // Model and textures are indexed into the owner's arrays, which must hold models 0 to
-            // 4, colormaps 0 to 3 and normalmaps 1 to 3. An unlisted type keeps the previous
+            // 4, colormaps 0 to 3 and normalmaps 0 to 3. An unlisted type keeps the previous
             // assets and scale.
             switch (pickupType)
             {
@@ -131,7 +131,7 @@ namespace GemChase
                     MaxScale = 1f;
                     m_Model = Owner.PickupModels[0];
                     m_ColorMap = Owner.PickupColormaps[0];
-                    m_NormalMap = Owner.PickupNormalmaps[2];
+                    m_NormalMap = Owner.PickupNormalmaps[0];
                     break;
                 case PickupType.ptHealth:
                     pickupDistance = 0.6f;

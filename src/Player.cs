@@ -764,9 +764,8 @@ namespace GemChase
                             closestObject = distance;
                         }
 
-                        // Refueling is cleared for every non-pickup object and never set to true
-                        // in this code, so the Down input is only blocked by it if it is set
-                        // somewhere else.
+                        // Refueling is cleared for every non-pickup object and set again while
+                        // the ship stands on a fuel platform, where it blocks the Down input.
                         Refueling = false;
                         
                         //check each collision box of the object
@@ -804,6 +803,7 @@ namespace GemChase
                                     {
                                         RefuelSoundPlayed = false;
                                     }
+                                    Refueling = true;
                                     //no collision
                                     TakeCollisionDamage = false;
                                     // Returning true makes Update treat the pad as a solid

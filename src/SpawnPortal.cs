@@ -91,6 +91,7 @@ namespace GemChase
         {
             portalType = ptype;
             CollisionResponse = false;
+            InitialSpawn = true;
             // The first delay is 5 to 19 units, which is 0.5 to 1.9 s.
             CanSpawn = true;
             // by default wait before spawning

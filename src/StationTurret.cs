@@ -197,7 +197,7 @@ namespace GemChase
                         // ZRotation turns it into a cannon angle relative to the mount.
                         float playerRot = (float)Math.Atan2(CannonPosition.Y - m_Manager.GameObjects[i].Position.Y, CannonPosition.X - m_Manager.GameObjects[i].Position.X);
                         DestCannonRotation = MathHelper.Pi - ZRotation + playerRot;
-                        MathHelper.WrapAngle(DestCannonRotation);
+                        DestCannonRotation = MathHelper.WrapAngle(DestCannonRotation);
                         // Only targets giving a relative angle between 0 and Pi are taken, and the
                         // first such fighter found ends the search.
                         if (DestCannonRotation < MathHelper.Pi && DestCannonRotation > 0)
