@@ -151,7 +151,7 @@ namespace GemChase
 
             // Level i's code is LevelCodes[i]; entry 0 stands for no level.
             List<string> codes = new List<string> { "" };
-            while (File.Exists(Path.Combine(Content.RootDirectory, "Levels", "level" + codes.Count + ".txt")))
+            while (File.Exists(Path.Combine(AppContext.BaseDirectory, Content.RootDirectory, "Levels", "level" + codes.Count + ".txt")))
             {
                 Dictionary<string, string[]> settings = new Dictionary<string, string[]>();
                 ReadLevelFile("level" + codes.Count, settings, new Dictionary<Point, int[]>(), new List<string>());
@@ -412,7 +412,7 @@ namespace GemChase
         void ReadLevelFile(string name, Dictionary<string, string[]> settings, Dictionary<Point, int[]> values, List<string> rows)
         {
             bool grid = false;
-            foreach (string line in File.ReadAllLines(Path.Combine(Content.RootDirectory, "Levels", name + ".txt")))
+            foreach (string line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, Content.RootDirectory, "Levels", name + ".txt")))
             {
                 if (grid)
                 {
