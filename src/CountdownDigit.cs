@@ -59,7 +59,7 @@ namespace GemChase
             {
                 return;
             }
-            spritebatch.Begin();
+            spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spritebatch.DrawString(Font, text, Position, color, 0, Vector2.Zero, Size, SpriteEffects.None, 0);
             spritebatch.End();
         }

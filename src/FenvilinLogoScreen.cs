@@ -126,7 +126,7 @@ namespace GemChase
         public void Draw(SpriteBatch spritebatch)
         {
             this.game.GraphicsDevice.Clear(Color.Black);
-            spritebatch.Begin();
+            spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             if (this.type == 1)
             {
                 spritebatch.Draw(this.logo, new Vector2(128, -24), Color.White);

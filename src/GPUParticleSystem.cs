@@ -37,13 +37,6 @@ namespace GemChase
     public abstract class GPUParticleSystem
     {
         static Random random = new Random();
-        // Textures are premultiplied on load and the shader premultiplies its colour, so additive
-        // is One/One and alpha blending is BlendState.AlphaBlend.
-        static readonly BlendState Additive = new BlendState
-        {
-            ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One,
-            ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One
-        };
 
         GemChaseGame game;
         ContentManager content;
@@ -151,7 +144,7 @@ namespace GemChase
             BlendState oldBlend = device.BlendState;
             DepthStencilState oldDepth = device.DepthStencilState;
             RasterizerState oldRasterizer = device.RasterizerState;
-            device.BlendState = settings.DestinationBlend == Blend.One ? Additive : BlendState.AlphaBlend;
+            device.BlendState = settings.DestinationBlend == Blend.One ? BlendState.Additive : BlendState.NonPremultiplied;
             device.DepthStencilState = DepthStencilState.DepthRead;
             device.RasterizerState = RasterizerState.CullNone;
             device.SetVertexBuffer(vertexBuffer);

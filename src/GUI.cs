@@ -567,7 +567,7 @@ namespace GemChase
         {
             game.GraphicsDevice.SetRenderTarget(ScoreBoardRT);
             game.GraphicsDevice.Clear(Color.Transparent);
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(ScoreboardTex, Vector2.Zero, null, Color.White, 0f, originscoreboard, 0.7f, SpriteEffects.None, 0f);
             spriteBatch.DrawString(ScoreBoardFont, Score, ScorePos,
                 Color.LightGreen, 0f, scoreorigin, ScoreSize, SpriteEffects.None, 0);
@@ -593,7 +593,7 @@ namespace GemChase
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(FuelTex, FuelDestPos, FuelSourceRect, HalfTransparent);
             spriteBatch.Draw(LifeTex, LifeDestPos, LifeSourceRect, HalfTransparent);

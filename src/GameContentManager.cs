@@ -17,7 +17,7 @@ namespace GemChase
     /// ContentManager that loads the raw files shipped under Content/ in place of XNA's .xnb files:
     /// SoundEffect from .wav, Song from .ogg, SpriteFont from an XNA .spritefont description
     /// (rasterised from the TrueType file it names), Model from a Wavefront .obj and Effect from a
-    /// .glfx text. Texture2D (.png) and any other type go to the base class. As with the base class,
+    /// .glfx text, and Texture2D from .png, not premultiplied. Any other type goes to the base class. As with the base class,
     /// an asset is loaded once and shared until Unload(), which disposes everything loaded.
     /// </summary>
     public class GameContentManager : ContentManager
@@ -36,7 +36,7 @@ namespace GemChase
         {
             string ext = typeof(T) == typeof(SoundEffect) ? ".wav" : typeof(T) == typeof(Song) ? ".ogg"
                 : typeof(T) == typeof(SpriteFont) ? ".spritefont" : typeof(T) == typeof(Model) ? ".obj"
-                : typeof(T) == typeof(Effect) ? ".glfx" : null;
+                : typeof(T) == typeof(Effect) ? ".glfx" : typeof(T) == typeof(Texture2D) ? ".png" : null;
             string name = assetName.Replace('\\', '/');
             object asset;
             if (assets.TryGetValue(name, out asset) && asset is T)
@@ -64,6 +64,10 @@ namespace GemChase
                     asset = LoadFont(file);
                 else if (ext == ".obj")
                     asset = LoadModel(file);
+                else if (ext == ".png")
+                    // Kept as drawn, not premultiplied: the game blends as XNA 3.1 did, by source alpha.
+                    using (Stream stream = File.OpenRead(file))
+                        asset = Keep(Texture2D.FromStream(Device, stream));
                 else
                     asset = Keep(EffectBuilder.Build(Device, File.ReadAllText(file)));
             }
@@ -146,7 +150,7 @@ namespace GemChase
                 StbTrueType.stbtt_BakeFontBitmap(ttf, 0, (ascent - descent) * scale, alpha = new byte[width * height], width, height, first, count, baked);
             } while (baked[count - 1].xadvance < 0);
             Texture2D texture = Keep(new Texture2D(Device, width, height));
-            texture.SetData(alpha.Select(a => new Color(a, a, a, a)).ToArray());
+            texture.SetData(alpha.Select(a => new Color((byte)255, (byte)255, (byte)255, a)).ToArray());
 
             int baseline = (int)Math.Round(ascent * scale);
             List<Rectangle> bounds = new List<Rectangle>(), cropping = new List<Rectangle>();

@@ -226,7 +226,7 @@ namespace GemChase
             RasterizerState cellmode = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
 
             m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
-            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;
@@ -258,7 +258,7 @@ namespace GemChase
                     Position,
                     m_Manager.m_Engine.cam.Projection, m_Manager.m_Engine.cam.View, Matrix.Identity);
 
-                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 spritebatch.DrawString(m_Manager.m_Engine.scoreFont, ((int)InactivityTimer).ToString(), new Vector2(spritepos.X, spritepos.Y) - measure,
                     new Color(255, 255, 255, 100));
                 spritebatch.End();

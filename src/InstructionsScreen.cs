@@ -289,7 +289,7 @@ namespace GemChase
                 return;
             if (IsActive)
             {
-                spritebatch.Begin();
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				// The text sits 15 px right of and 25 px below the panel's corner, with 20 px per
 				// line; an 18-line page ends at y = 485.
 				spritebatch.Draw(pic, new Vector2(384, 120), null, color, 0, Vector2.Zero, 1, SpriteEffects.None, 0);

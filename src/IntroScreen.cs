@@ -250,7 +250,7 @@ namespace GemChase
         {
             if (IsActive)
             {
-                spritebatch.Begin();
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 // Origin 1024,1024 centres the 2048 texture on BGPos, which circles the screen
                 // centre with radius 100.
                 spritebatch.Draw(pic, BGPos, null, Color.White, 0f, new Vector2(1024f, 1024f), 1f, SpriteEffects.None, 0.0f);
@@ -420,7 +420,7 @@ namespace GemChase
         {
             if (IsActive)
             {
-                spritebatch.Begin();
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 spritebatch.Draw(pic, BGPos, null, Color.White, 0f, new Vector2(1024f, 1024f), 1f, SpriteEffects.None, 0.0f);
 
                 for (int i = 0; i < pics.Count; i++)

@@ -214,7 +214,7 @@ namespace GemChase
             // The caller's blend state is saved and restored so enabling alpha blending here does
             // not leak to later draws.
             var b = game.GraphicsDevice.BlendState;
-            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             quadEffect.View = game.cam.View;
             quadEffect.Projection = game.cam.Projection;
             
@@ -239,7 +239,7 @@ namespace GemChase
             if (!IsActive)
                 return;
             var b = game.GraphicsDevice.BlendState;
-            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
 
             for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)

@@ -198,7 +198,7 @@ namespace GemChase
             {
                 // Opens its own sprite batch, unlike HelpScreen, which draws into the caller's
                 // batch.
-                spritebatch.Begin();
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 spritebatch.Draw(pic, Vector2.Zero, color);
                 spritebatch.DrawString(font, TimeLeft.ToString(), new Vector2(800, 262), textcolor, 0, Vector2.Zero, .6f, SpriteEffects.None, 0);
                 spritebatch.DrawString(font, StationStatus.ToString(), new Vector2(800, 312), textcolor, 0, Vector2.Zero, .6f, SpriteEffects.None, 0);

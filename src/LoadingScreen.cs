@@ -140,7 +140,7 @@ namespace GemChase
             }
 
             game.GraphicsDevice.Clear(Color.Black);
-            spritebatch.Begin();
+            spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spritebatch.Draw(screen, new Vector2(0, 0), Color.White);
             spritebatch.Draw(tip, new Vector2(100, 200), null, new Color(255, 255, 255, 200), 0, Vector2.Zero, 0.9f, SpriteEffects.None, 0);
             if (ShowPressA)

@@ -1047,7 +1047,7 @@ namespace GemChase
             // writing is switched back on after drawing.
             game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
-            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             for (int i = 0; i < particles.Count; i++)
                 particles[i].Draw();
@@ -1059,7 +1059,7 @@ namespace GemChase
         /// </summary>
         public void  DrawUIParticles(SpriteBatch spriteBatch,Vector2 Offset)
         {
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             for (int i = 0; i < uIParticles.Count; i++)
             {
                 if (uIParticles[i].IsActive)

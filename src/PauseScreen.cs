@@ -223,7 +223,7 @@ namespace GemChase
             if ( IsActive == true )
             {
 
-                spritebatch.Begin();
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                     // Drawn centred at 640,360 with the origin at the texture centre, matching a
                     // 1280 by 720 screen.
                     spritebatch.Draw( pic, new Vector2( 640, 360 ), null, new Color( (byte)255, (byte)255, (byte)255, (byte)FadeAlpha ), 0, new Vector2( 640, 360 ), 1, SpriteEffects.None, 0 );

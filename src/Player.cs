@@ -1222,7 +1222,7 @@ namespace GemChase
 
             // Alpha blending is turned on for the overlay and is not turned back off in this
             // method.
-            m_Manager.Graphics.BlendState = BlendState.AlphaBlend;
+            m_Manager.Graphics.BlendState = BlendState.NonPremultiplied;
             foreach (ModelMesh meshtop in m_ModelTop.Meshes)
             {
                 foreach (BasicEffect beffect in meshtop.Effects)

@@ -89,7 +89,7 @@ namespace GemChase
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             for (int i = particles.Count - 1; i >= 0; i--)
             {
                 spriteBatch.Draw(ParticleTex, particles[i].position, particles[i].sourceRect, Color.White, particles[i].Rotation, origin, particles[i].Scale, SpriteEffects.None, 0.0f);

@@ -354,7 +354,7 @@ namespace GemChase
             m_Manager.m_Engine.GraphicsDevice.RasterizerState = Microsoft.Xna.Framework.Graphics.RasterizerState.CullNone;
             // Culling is off so the quad shows from both sides. Alpha blending uses the
             // transparency of the portal texture.
-            m_Manager.m_Engine.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.AlphaBlend;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied;
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;
             quadEffect.EnableDefaultLighting();

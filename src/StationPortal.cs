@@ -362,7 +362,7 @@ namespace GemChase
             RasterizerState temp2 = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
             // No culling, so the quad can be seen from both sides.
             m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
-            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             quadEffect.View = m_Manager.m_Engine.cam.View;
             quadEffect.Projection = m_Manager.m_Engine.cam.Projection;

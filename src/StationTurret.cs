@@ -253,7 +253,7 @@ namespace GemChase
                 BlendState blendstate = m_Manager.m_Engine.GraphicsDevice.BlendState;
                 DepthStencilState depthstate = m_Manager.m_Engine.GraphicsDevice.DepthStencilState;
                 RasterizerState rasterizerstate = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
-                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 spritebatch.DrawString(m_Manager.m_Engine.scoreFont, ((int)ActivityTimer).ToString(), new Vector2(position.X, position.Y) - size, new Color(255, 155, 155, 220));
                 spritebatch.End();
                 m_Manager.m_Engine.GraphicsDevice.BlendState = blendstate;

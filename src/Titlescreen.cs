@@ -589,7 +589,7 @@ namespace GemChase
 		public void Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch spritebatch)
 		{
 			game.GraphicsDevice.Clear(Color.Black);	// through backgound of menu
-			spritebatch.Begin(); //Sort textures for batch drawing
+			spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied); //Sort textures for batch drawing
 
 			spritebatch.Draw(starmap, new Vector2(640, 360), null, Color.White, starmaprotation, new Vector2(1024,1024),1, SpriteEffects.None, 0);
 			spritebatch.Draw(earth, new Vector2(0, 720), null, Color.White, earthrotation, new Vector2(512, 512), 1, SpriteEffects.None, 0);

@@ -192,7 +192,7 @@ namespace GemChase
             // The blend state is saved and restored so that drawing the beam does not change the
             // render state for later draws.
             BlendState tmpAlphaBlend = game.GraphicsDevice.BlendState;
-            game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
+            game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             quadEffect.View = game.cam.View;
             quadEffect.Projection = game.cam.Projection;
