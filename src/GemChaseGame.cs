@@ -497,6 +497,9 @@ namespace GemChase
             cam.Position = player.Position + Vector3.Backward * CAMERA_DISTANCE;
             cam.Target = player.Position;
             cam.Refresh();
+            // A frame of no time picks what is in view, so the scene shows behind a tutorial page
+            // that pauses the level before it has run.
+            ObjectManager.Update(new GameTime());
         }
 
         /// <summary>
