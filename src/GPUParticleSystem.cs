@@ -134,7 +134,9 @@ namespace GemChase
                 else
                 {
                     Upload(firstNew, settings.MaxParticles);
-                    Upload(0, firstFree);
+                    // The buffer takes no empty upload.
+                    if (firstFree > 0)
+                        Upload(0, firstFree);
                 }
                 firstNew = firstFree;
             }
