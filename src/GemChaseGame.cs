@@ -759,7 +759,8 @@ namespace GemChase
                     FuelDestructionSet = true;
                     SelfDestructionTimer = 10000;
                 }
-                if (FuelDestructionSet && player.Fuel > 0)
+                // Refuelling stops the countdown, and so does a new ship (Respawn clears the flag).
+                if (SelfDestructionTimer > 0 && (player.Fuel > 0 || !FuelDestructionSet))
                 {
                     FuelDestructionSet = false;
                     SelfDestructionTimer = 0;
