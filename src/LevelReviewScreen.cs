@@ -132,6 +132,9 @@ namespace GemChase
                         if (GemsCollected == 0) ShowAButton = true;
                         if (ScoreInstance.State != SoundState.Playing) ScoreInstance.Play();
                     }
+                    // A level can end with no gems (a bonus level whose clock ran out), and then
+                    // the tally ends here.
+                    else ShowAButton = true;
                 }
             }
 
