@@ -344,6 +344,8 @@ namespace GemChase
             titlescreen.StartMusic();
             StartPressed = true;
             gameState = GameState.gsMenu;
+            // The next Start Game begins at the first level, unless a code picks another.
+            ActLevel = 1;
             if (enterName)
                 titlescreen.enternamescreen.FadeIn();
         }
@@ -399,6 +401,9 @@ namespace GemChase
         /// </summary>
         public void LoadGame()
         {
+            // A game started from the title menu starts without the last game's score.
+            if (gameState == GameState.gsMenu)
+                ActScore.Score = 0;
             loadingScreen = new LoadingScreen(Content, this);
             levelPending = true;
             gameState = GameState.gsLoading;
