@@ -108,9 +108,11 @@ namespace GemChase
         public HighscoreEntry ActScore;
         public List<HighscoreEntry> Highscores = new List<HighscoreEntry>();
         /// <summary>
-        /// Where the high score table is kept; a test may point it elsewhere.
+        /// Where the high score table is kept; a test may point it elsewhere. The user's data
+        /// folder is taken even while it doesn't exist yet (saving creates it); otherwise the path
+        /// would be empty and the table would land in the working folder.
         /// </summary>
-        public string HighscoreFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GemChase", "highscores.xml");
+        public string HighscoreFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "GemChase", "highscores.xml");
         public string[] LevelCodes = new string[0];
         public int[] CollectedGems = new int[6];
         public int[] NeededGems = new int[6];
