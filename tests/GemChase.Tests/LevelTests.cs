@@ -16,6 +16,50 @@ namespace GemChase.Tests
             return lines.SkipWhile(l => l != "grid").Skip(1).Sum(l => l.Count(c => c == (char)tile));
         }
 
+        /// <summary>
+        /// Starts a level the way the title screen does and runs it past the countdown, until
+        /// the "GO" has grown and faded (833 ms).
+        /// </summary>
+        static void PlayLevel(TestGame game, int level)
+        {
+            game.GoToTitleMenu();
+            game.ActLevel = level;
+            game.LoadGame();
+            game.RunUntil(() => game.gameState == GameState.gsLoading && game.loadingScreen.ShowPressA, 30);
+            game.Press(Keys.Space);
+            game.RunUntil(() => game.gameState == GameState.gsGame && game.GoTimer == 0, 10);
+            game.RunFrames(60);
+        }
+
+        static Color[] Frame(TestGame game)
+        {
+            Color[] pixels = new Color[1280 * 720];
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            return pixels;
+        }
+
+        static Vector3 OnScreen(TestGame game, Vector3 point)
+        {
+            return game.GraphicsDevice.Viewport.Project(point, game.cam.Projection, game.cam.View, Matrix.Identity);
+        }
+
+        /// <summary>
+        /// How many pixels differ between two frames at a distance from..to of the centre,
+        /// inside the screen part the HUD leaves free.
+        /// </summary>
+        static int Changed(Color[] a, Color[] b, Vector3 centre, float from, float to)
+        {
+            int count = 0;
+            for (int y = 120; y < 640; y++)
+                for (int x = 250; x < 1030; x++)
+                {
+                    float d = Vector2.Distance(new Vector2(x, y), new Vector2(centre.X, centre.Y));
+                    if (d >= from && d < to && a[y * 1280 + x] != b[y * 1280 + x])
+                        count++;
+                }
+            return count;
+        }
+
         [Fact]
         public void StartGameBuildsTheTrialLevelAndDrawsTheShip()
         {
@@ -50,6 +94,44 @@ namespace GemChase.Tests
                         if (pixels[y * 1280 + x] != Color.Black)
                             lit++;
                 Assert.True(lit > 50, "ship pixels: " + lit);
+            }
+        }
+
+        [Fact]
+        public void ShipSmokeShowsAtItsPointForHalfASecond()
+        {
+            using (TestGame game = new TestGame())
+            {
+                PlayLevel(game, 8);
+                // Empty space up and left of the ship, clear of it and of the gem arrows.
+                Vector3 point = game.player.Position + new Vector3(-2, 1.5f, 0), spot = OnScreen(game, point);
+                Color[] before = Frame(game);
+                float clock = game.TimeCountdown;
+                game.ObjectManager.ShipSmokeParticles.AddParticle(point, Vector3.Zero);
+                game.RunUntil(() => Changed(before, Frame(game), spot, 0, 10) > 100, 5);
+                game.RunUntil(() => Changed(before, Frame(game), spot, 0, 10) == 0, 5);
+                Assert.True(clock - game.TimeCountdown > 0.4f, "smoke gone after " + (clock - game.TimeCountdown) + " s");
+            }
+        }
+
+        [Fact]
+        public void AShockAtTheShipDistortsOnlyAroundIt()
+        {
+            using (TestGame game = new TestGame())
+            {
+                PlayLevel(game, 8);
+                game.StartShockEffect(game.player.Position, 0.4f, 0.002f);
+                game.RunUntil(() => game.shocks[0].AlphaFrame > 0, 5);
+                // Paused, the world stands still and the shock keeps its size.
+                game.GameIsPaused = true;
+                game.RunFrames(2);
+                Color[] with = Frame(game);
+                game.shocks.Clear();
+                game.RunFrames(2);
+                Color[] without = Frame(game);
+                Vector3 ship = OnScreen(game, game.player.Position);
+                Assert.True(Changed(with, without, ship, 0, 80) > 200, "pixels moved near the ship: " + Changed(with, without, ship, 0, 80));
+                Assert.Equal(0, Changed(with, without, ship, 200, 2000));
             }
         }
     }
