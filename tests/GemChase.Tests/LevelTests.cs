@@ -79,8 +79,12 @@ namespace GemChase.Tests
                 game.Press(Keys.Space);
                 game.RunUntil(() => game.gameState == GameState.gsGame, 10);
                 Assert.True(game.GoTimer > 0);
-                // The level's tutorial page pauses the game until A closes it.
+                // The level's tutorial page pauses the game until A closes it; the level shows
+                // around it.
                 Assert.True(game.GameIsPaused);
+                game.RunFrames(2);
+                Color[] page = Frame(game);
+                Assert.True(page.Where((c, i) => i / 1280 > 530 && i / 1280 < 640 && i % 1280 > 250 && i % 1280 < 1030 && c != Color.Black).Count() > 10000);
                 game.Press(Keys.Space);
                 game.RunUntil(() => !game.GameIsPaused && game.GoTimer == 0, 10);
 
