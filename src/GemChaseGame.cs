@@ -652,10 +652,11 @@ namespace GemChase
                 pauseScreen.Update(gameTime);
             if (instructionsScreen != null && instructionsScreen.IsActive)
                 instructionsScreen.Update(gameTime);
-            for (int i = countdown.Count - 1; i >= 0; i--)
-                countdown[i].Update(gameTime);
             if (GameIsPaused || GameIsGameOver || GameIsLevelComplete || gameState != GameState.gsGame)
                 return;
+            // The digits keep pace with GoTimer, so a page or the pause menu holds them too.
+            for (int i = countdown.Count - 1; i >= 0; i--)
+                countdown[i].Update(gameTime);
 
             UpdateTimers(ms);
             player.Update(gameTime);

@@ -86,7 +86,11 @@ namespace GemChase.Tests
                 Color[] page = Frame(game);
                 Assert.True(page.Where((c, i) => i / 1280 > 530 && i / 1280 < 640 && i % 1280 > 250 && i % 1280 < 1030 && c != Color.Black).Count() > 10000);
                 game.Press(Keys.Space);
-                game.RunUntil(() => !game.GameIsPaused && game.GoTimer == 0, 10);
+                game.RunUntil(() => !game.GameIsPaused, 10);
+                // The countdown waited behind the page: its white "3" shows now at the centre.
+                int white = Frame(game).Where((c, i) => Math.Abs(i % 1280 - 640) < 100 && Math.Abs(i / 1280 - 360) < 100 && c.R > 250 && c.G > 250 && c.B > 250).Count();
+                Assert.True(white > 200, "white pixels: " + white);
+                game.RunUntil(() => game.GoTimer == 0, 10);
 
                 game.RunFrames(5);
                 Color[] pixels = new Color[1280 * 720];
