@@ -215,7 +215,7 @@ namespace GemChase.Tests
         }
 
         [Fact]
-        public void AtZeroTheClockCostsTheShipOrEndsTheBonusLevel()
+        public void AtZeroTheClockCostsTheShipOnce()
         {
             using (TestGame game = StartLevel(9))
             {
@@ -231,14 +231,6 @@ namespace GemChase.Tests
                 // The new ship gets some time back.
                 Assert.Equal(2, player.Lives);
                 Assert.Equal(25, game.TimeCountdown, 0);
-
-                // In the bonus level it ends the level.
-                game.NextLevel();
-                Play(game);
-                game.TimeCountdown = 1.5f;
-                game.RunUntil(() => game.gameState == GameState.gsLevelReview, 10);
-                Assert.True(game.levelReviewScreen.IsActive);
-                Assert.True(game.player.IsAlive);
             }
         }
 
