@@ -938,7 +938,6 @@ namespace GemChase
             GameIsGameOver = true;
             GameIsActive = false;
             gameState = GameState.gsGameOver;
-            player.StopAllSounds();
             bool enterName = CheckHighScore();
             EndLevelObjects();
             BackToMenu(enterName);
@@ -949,7 +948,6 @@ namespace GemChase
         /// </summary>
         public void StopGame()
         {
-            player.StopAllSounds();
             EndLevelObjects();
             GameIsPaused = false;
             BackToMenu(false);
@@ -962,12 +960,10 @@ namespace GemChase
         {
             GameIsActive = false;
             MediaPlayer.Stop();
-            if (ObjectManager != null)
-                ObjectManager.UnloadContent();
-            if (GameGUI != null)
-                GameGUI.UnloadContent();
-            if (Particles != null)
-                Particles.UnLoadContent();
+            player.StopAllSounds();
+            ObjectManager.UnloadContent();
+            GameGUI.UnloadContent();
+            Particles.UnLoadContent();
             shocks.Clear();
             countdown.Clear();
         }
