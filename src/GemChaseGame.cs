@@ -501,12 +501,20 @@ namespace GemChase
             pauseScreen = new PauseScreen(Content, this, menuFont);
             levelReviewScreen = new LevelReviewScreen(Content, this, menuFont);
             instructionsScreen = null;
-            cam.Position = player.Position + Vector3.Backward * CAMERA_DISTANCE;
-            cam.Target = player.Position;
-            cam.Refresh();
+            FollowShip();
             // A frame of no time picks what is in view, so the scene shows behind a tutorial page
             // that pauses the level before it has run.
             ObjectManager.Update(new GameTime());
+        }
+
+        /// <summary>
+        /// The camera looks at the ship from in front of the station.
+        /// </summary>
+        void FollowShip()
+        {
+            cam.Position = player.Position + Vector3.Backward * CAMERA_DISTANCE;
+            cam.Target = player.Position;
+            cam.Refresh();
         }
 
         /// <summary>
@@ -661,9 +669,7 @@ namespace GemChase
             UpdateTimers(ms);
             player.Update(gameTime);
             HandleGameInput(gameTime);
-            cam.Position = player.Position + Vector3.Backward * CAMERA_DISTANCE;
-            cam.Target = player.Position;
-            cam.Refresh();
+            FollowShip();
             ObjectManager.Update(gameTime);
             Particles.Update(gameTime);
             scoreParticles.Update(ms);
@@ -863,14 +869,23 @@ namespace GemChase
         }
 
         /// <summary>
-        /// A gem type still short of its quota, or any type when none is.
+        /// The gem types (1 to 6) still short of their quota.
         /// </summary>
-        public int GetNextGemType()
+        List<int> GemTypesShort()
         {
             List<int> needed = new List<int>();
             for (int i = 0; i < 6; i++)
                 if (CollectedGems[i] < NeededGems[i])
                     needed.Add(i + 1);
+            return needed;
+        }
+
+        /// <summary>
+        /// A gem type still short of its quota, or any type when none is.
+        /// </summary>
+        public int GetNextGemType()
+        {
+            List<int> needed = GemTypesShort();
             return needed.Count > 0 ? needed[random.Next(needed.Count)] : random.Next(6) + 1;
         }
 
@@ -892,11 +907,7 @@ namespace GemChase
         /// </summary>
         public void CheckLevelComplete(bool isMasterGem)
         {
-            bool complete = true;
-            for (int i = 0; i < 6; i++)
-                if (CollectedGems[i] < NeededGems[i])
-                    complete = false;
-            if ((complete || isMasterGem) && LevelCompleteTimer == 0)
+            if ((GemTypesShort().Count == 0 || isMasterGem) && LevelCompleteTimer == 0)
                 LevelCompleteTimer = LEVEL_COMPLETE_DELAY;
         }
 
