@@ -135,9 +135,9 @@ namespace GemChase
 
         public override void Update(GameTime gameTime)
         {
-            // Milliseconds is only the millisecond part of the elapsed span, so a frame of a
-            // second or longer moves less than its real length.
-            int e = gameTime.ElapsedGameTime.Milliseconds;
+            // The whole elapsed span in milliseconds, so a frame of a second or longer moves its
+            // real length.
+            int e = (int)gameTime.ElapsedGameTime.TotalMilliseconds;
             // Velocity is in units per millisecond; e.g. 0.01 over a 16 ms frame moves 0.16 units.
             Position += Velocity*(float)e;
 

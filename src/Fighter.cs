@@ -255,8 +255,9 @@ namespace GemChase
                 // 15 units. Close to the plane it flies along its heading and settles onto z = 0.
                 if (Math.Abs(Position.Z) > 2)
                 {
+                    Velocity = dir * Speed;
                     if (dist>15)
-                        Position += dir * Speed * ms;
+                        Position += Velocity * ms;
                     else
                         Position=Vector3.Lerp(Position, ActWP, 0.001f*ms);
                 }
@@ -266,8 +267,9 @@ namespace GemChase
                     // keeps it there.
                     if (Math.Abs(Position.Z) < 0.3f)
                         Position.Z = 0;
-                        Position.X += (float)(Math.Cos(ShipRotation) * Speed * ms);
-                        Position.Y += (float)(Math.Sin(ShipRotation) * Speed * ms);
+                        Velocity = new Vector3((float)Math.Cos(ShipRotation), (float)Math.Sin(ShipRotation), 0) * Speed;
+                        Position.X += Velocity.X * ms;
+                        Position.Y += Velocity.Y * ms;
                         Position.Z = MathHelper.Lerp(Position.Z, 0, 0.0005f * ms);
                 }
 
@@ -432,13 +434,14 @@ namespace GemChase
                 if (BroadCollision())
                 {
                     int nonCell = DetailCollision();
-                    // Any other object is bounced off by reversing Velocity. Touching the player
-                    // (99999) destroys the fighter.
+                    // Any other object is bounced off by reversing Velocity and the shock.
+                    // Touching the player (99999) destroys the fighter.
                     if (nonCell >= 0)
                     {
                        if (nonCell < 99999)
                         {
                             Velocity *= -1;
+                            ShockVelocity *= -1;
                             Position += (Velocity+ShockVelocity) * ms;
                             ShockVelocity = Vector3.Zero;
                         }

@@ -70,9 +70,9 @@ namespace GemChase
         /// </summary>
         protected void ComputeInitialBoundingBox()
         {
-            // The default box has Min and Max at the origin, so the merged result always contains
-            // the model-space origin.
-            CompleteBoundingBox = new BoundingBox();
+            // The box starts empty (Min above Max), so the merged result holds only the model's
+            // vertices.
+            CompleteBoundingBox = new BoundingBox(new Vector3(float.MaxValue), new Vector3(float.MinValue));
             for (int index = 0; index < m_Model.Meshes.Count; index++)
             {
                 // Vertex count is the buffer size divided by the 32-byte

@@ -206,7 +206,7 @@ namespace GemChase
             (RetiredFighterDebris[0] as FighterDebris).ReSpawn(position,
                                                                new Vector3(-.1f + (float)random.NextDouble() / 5.0f,
                                                                -.1f + (float)random.NextDouble() / 5.0f,
-                                                               0.1f + (float)random.NextDouble() / 5.0f)
+                                                               -.1f + (float)random.NextDouble() / 5.0f)
                                                                / 15.0f, DebrisModels[kind]);
 
             // Add comes before RemoveAt because both read index 0 of the pool.

@@ -189,21 +189,18 @@ namespace GemChase
 
             }
 
-            effect.Parameters["matWorldViewProj"].SetValue(m_RotorWorldMatrix *
-                    m_Manager.Cam.View * m_Manager.Cam.Projection);
-            effect.Parameters["matWorld"].SetValue(m_RotorWorldMatrix);
-
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
-                effect.CurrentTechnique.Passes[i].Apply();
-
                 for (int j = 0; j < m_RotorModel.Meshes.Count; j++)
                     for (int k = 0; k < m_RotorModel.Meshes[j].MeshParts.Count; k++)
                     {
-                        // The rotor world matrix is set here for each mesh, but the effect
-                        // parameters above were already set from the value left by the previous
-                        // frame.
+                        // The rotor world matrix is set for each mesh, and the pass is applied
+                        // with it before the mesh is drawn.
                         m_RotorWorldMatrix = m_RotorBones[m_RotorModel.Meshes[j].ParentBone.Index] * RotorTranslationMatrix;
+                        effect.Parameters["matWorldViewProj"].SetValue(m_RotorWorldMatrix *
+                                m_Manager.Cam.View * m_Manager.Cam.Projection);
+                        effect.Parameters["matWorld"].SetValue(m_RotorWorldMatrix);
+                        effect.CurrentTechnique.Passes[i].Apply();
 
                         m_Manager.Graphics.SetVertexBuffer(m_RotorModel.Meshes[j].MeshParts[k].VertexBuffer);
                         m_Manager.Graphics.Indices = m_RotorModel.Meshes[j].MeshParts[k].IndexBuffer;

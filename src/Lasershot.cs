@@ -101,8 +101,8 @@ namespace GemChase
             direction = Direction;
             Rotation = Vector3.Normalize(new Vector3((float)Math.Cos(direction + (float)Math.PI / 2), (float)Math.Sin(direction + (float)Math.PI / 2), 0));
             CollisionBB = new BoundingBox(Position - BroadBBoxSize, Position + BroadBBoxSize);
-            Update(new GameTime());
             IsActive = true;
+            Update(new GameTime());
         }
 
         /// <summary>

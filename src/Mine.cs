@@ -184,7 +184,7 @@ namespace GemChase
             if (Vector3.Distance(Position, m_Manager.m_Engine.player.Position) < 20) m_Manager.m_Engine.PlaySound(4 + m_Manager.random.Next(3), 1f);
             m_Manager.m_Engine.StartShockEffect(Position, .4f, .002f);
             m_Manager.m_Engine.Particles.AddAnimParticle(0, Position + Vector3.Backward * (.6f + (float)m_Manager.random.Next(100) / 1000), m_Manager.random.Next(100), 0, 100, 0, 6f);
-            for (int i = 0; i < m_Manager.random.Next(5)+3; i++)
+            for (int i = 0, count = m_Manager.random.Next(5)+3; i < count; i++)
 			{
                 float x = MathHelper.Lerp(CollisionRects[0].Min.X, CollisionRects[0].Max.X, (float)m_Manager.random.NextDouble());
                 float y = MathHelper.Lerp(CollisionRects[0].Min.Y, CollisionRects[0].Max.Y, (float)m_Manager.random.NextDouble());

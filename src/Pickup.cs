@@ -119,6 +119,8 @@ namespace GemChase
         public void Reset(PickupType pickuptype)
         {
             TimeAlive = 0;
+            // Each spawn grows in from nothing.
+            Scale = 0;
             pickupType = (PickupType)pickuptype;
             
             // Model and textures are indexed into the owner's arrays, which must hold models 0 to
@@ -167,9 +169,12 @@ namespace GemChase
         }
 
 
+        /// <summary>
+        /// The pickup shrinks away in Update, which turns it off; it can't be taken meanwhile.
+        /// </summary>
         private void DeSpawn()
         {
-            isactive = false;
+            pickupDistance = 0;
             MaxScale = 0.0f;
             Owner.EnableRespawn();
         }
@@ -189,7 +194,7 @@ namespace GemChase
             TimeAlive += gameTime.ElapsedGameTime.Milliseconds;
 
             // After 15 s uncollected, the pickup vanishes with a puff and frees its portal.
-            if (TimeAlive > 15000)
+            if (TimeAlive > 15000 && MaxScale > 0)
             {
                 m_Manager.m_Engine.Particles.AddAnimParticle(7, new Vector3(Position.X, Position.Y, Position.Z + 0.5f), 40, 0, 2.0f);
                 DeSpawn();

@@ -132,13 +132,12 @@ namespace GemChase
             //draw the atmosphere
 
             effect.Parameters["LightDirection"].SetValue(new Vector3(m_Manager.LightPosition.X, m_Manager.LightPosition.Y, m_Manager.LightPosition.Z));
-            // The previous vertex declaration is saved because the quad needs its own and later
-            // draws expect the old one back.
             quadEffect.EnableDefaultLighting();
 
             // Depth testing is off so the atmosphere quad is never hidden by the planet it sits
-            // around.
+            // around; it is blended by its alpha over the planet.
             m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.None;
+            m_Manager.Graphics.BlendState = BlendState.NonPremultiplied;
 
             // SaveState lets BasicEffect restore the render states its passes change when End is
             // called.

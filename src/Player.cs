@@ -90,7 +90,7 @@ namespace GemChase
         private int[] TalkPauses = new int[]
         {0,0,500,500,500,500,500,500,0,550,450,500,500,0,650,500,0,50,580,500,520,700,
          0,630,0,640,0,0,500,700,0,0,0,0,600,0,0,0,0,0,500,500,500,500,500,500,500,
-         500,500,500,500,0,500,500,500};
+         500,500,500,500,0,500,500,500,500};
 
         private int[] TalkLengths = new int[]
         {0,0,1500,1600,700,1700,800,800,1000,600,1600,1400,1300,1000,1200,1400,
@@ -265,7 +265,7 @@ namespace GemChase
             Beam.IsActive = false;
 
             //debris flying away
-            for (int i = 0; i < m_Manager.random.Next(15) + 3; i++)
+            for (int i = 0, count = m_Manager.random.Next(15) + 3; i < count; i++)
             {
                 //a random calculation
                 float x = MathHelper.Lerp(CollisionRects[0].Min.X, CollisionRects[0].Max.X, (float)m_Manager.random.NextDouble());

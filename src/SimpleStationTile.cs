@@ -340,7 +340,7 @@ namespace GemChase
             if (m_Manager.m_Engine.GameIsPaused)
                 return;
             int time = gameTime.ElapsedGameTime.Milliseconds;
-            if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long)
+            if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long || tileType == StationTileType.sttCapsule7)
             {
                 XRotation += XRotationSpeed * time;
             }
@@ -422,7 +422,7 @@ namespace GemChase
             else
             {
                 // Dead rotors spin down gradually instead of stopping at once.
-                if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long)
+                if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long || tileType == StationTileType.sttCapsule7)
                 {
                     XRotationSpeed = MathHelper.Lerp(XRotationSpeed, 0.0f, 0.001f*time);
                 }
@@ -449,7 +449,7 @@ namespace GemChase
         /// <param name="amount">Wie sehr das Modell beschädigt werden soll.</param>
         public override void DrainLife(float amount)
         {
-            m_Manager.m_Engine.StationStatus -= amount;
+            m_Manager.m_Engine.StationStatus -= MathHelper.Min(amount, MathHelper.Max(Life, 0));
             base.DrainLife(amount);
         }
         /// <summary>
@@ -478,7 +478,7 @@ namespace GemChase
         /// </summary>
         public override void Draw(Effect effect)
         {
-            if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long)
+            if (tileType == StationTileType.sttRotatingObject || tileType == StationTileType.sttRotor3Long || tileType == StationTileType.sttCapsule7)
             {
                 // X spin is applied before the Z placement rotation, so the model spins about its
                 // own axis.

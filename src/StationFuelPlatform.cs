@@ -71,12 +71,12 @@ namespace GemChase
 
 
         /// <summary>
-        /// The station total is reduced before the base class applies the damage to the platform's
-        /// own Life.
+        /// The station total is reduced, by no more than the life the platform has left, before
+        /// the base class applies the damage to the platform's own Life.
         /// </summary>
         public override void DrainLife(float amount)
         {
-            m_Manager.m_Engine.StationStatus -= amount;
+            m_Manager.m_Engine.StationStatus -= MathHelper.Min(amount, MathHelper.Max(Life, 0));
             base.DrainLife(amount);
         }
 
@@ -84,7 +84,7 @@ namespace GemChase
         {
             base.Die();
             m_Manager.m_Engine.Particles.AddAnimParticle(1, Position+Vector3.Backward*0.6f, m_Manager.random.Next(100), 0, 100, 0, 3+(float)(m_Manager.m_Engine.random.NextDouble()*4));
-            for (int i = 0; i < m_Manager.random.Next(8); i++)
+            for (int i = 0, count = m_Manager.random.Next(8); i < count; i++)
             {
                 m_Manager.CreateStationDebris(Position);
             }

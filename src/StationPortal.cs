@@ -101,9 +101,9 @@ namespace GemChase
 
         public override void DrainLife(float amount)
         {
-            // The station total is lowered before the base call so it tracks every drain this
-            // object takes.
-            m_Manager.m_Engine.StationStatus -= amount;
+            // The station total is lowered before the base call by the life each drain takes
+            // from this object, no more than it has left.
+            m_Manager.m_Engine.StationStatus -= MathHelper.Min(amount, MathHelper.Max(Life, 0));
             base.DrainLife(amount);
         }
 

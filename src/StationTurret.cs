@@ -224,7 +224,7 @@ namespace GemChase
 
         public override void DrainLife(float amount)
         {
-            m_Manager.m_Engine.StationStatus -= amount;
+            m_Manager.m_Engine.StationStatus -= MathHelper.Min(amount, MathHelper.Max(Life, 0));
             base.DrainLife(amount);
         }
 
@@ -233,7 +233,7 @@ namespace GemChase
             base.Die();
             // Explosion burst lasts 3 to 7 units, then a random number of debris pieces.
             m_Manager.m_Engine.Particles.AddAnimParticle(1, Position + Vector3.Backward * 0.6f, m_Manager.random.Next(100), 0, 100, 0, 3 + (float)(m_Manager.m_Engine.random.NextDouble() * 4));
-            for (int i = 0; i < m_Manager.random.Next(8); i++)
+            for (int i = 0, count = m_Manager.random.Next(8); i < count; i++)
             {
                 m_Manager.CreateStationDebris(Position);
             }

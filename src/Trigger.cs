@@ -61,7 +61,7 @@ namespace GemChase
             m_NormalMap = normalmap;
             TriggerRect = new Microsoft.Xna.Framework.BoundingBox();
             // The collision box is placed here from ZRotation plus the starting handle angle of
-            // 2.1 rad.
+            // 2.1 rad, and follows the handle in Update.
             UpdateTriggerRect();
         }
         /// <summary>
@@ -135,6 +135,7 @@ namespace GemChase
                 TriggerRotation = Microsoft.Xna.Framework.MathHelper.Lerp(TriggerRotation, -1f, 0.01f * elapsed);
             else
                 TriggerRotation = Microsoft.Xna.Framework.MathHelper.Lerp(TriggerRotation, 0f, 0.01f * elapsed);
+            UpdateTriggerRect();
         }
         /// <summary>
         /// Draw.

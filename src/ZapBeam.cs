@@ -111,13 +111,14 @@ namespace GemChase
                 //loop through game objects
                 for (int i = 0; i < game.ObjectManager.ActiveGameObjects.Count; i++)
                 {
+                    // The owner, where the ray starts, and the gem, where it ends, don't block it.
+                    if (game.ObjectManager.ActiveGameObjects[i] == owner || game.ObjectManager.ActiveGameObjects[i] == ZappedGem)
+                        continue;
                     //loop through rectangles
                     for (int j = 0; j < game.ObjectManager.ActiveGameObjects[i].CollisionRects.Count; j++)
                     {
                         box = game.ObjectManager.ActiveGameObjects[i].CollisionRects[j];
-                        // Any box nearer than the gem blocks the beam. The gem's own boxes are
-                        // also tested, so a hit on its near face, which is under closestDistance,
-                        // also counts as a block.
+                        // Any box nearer than the gem blocks the beam.
                         zapRay.Intersects(ref box, out intersection);
                         if (intersection != null && intersection < closestDistance)
                         {
