@@ -72,6 +72,8 @@ namespace GemChase
 
         public void FadeIn()
         {
+            // A code accepted on the last visit is cleared for a new one.
+            if (CodeAccepted == 2) { Code = ""; LetterIndex = 0; NewLetter = "a"; }
             this.FadeDir = 1;
             IsActive = true;
         }

@@ -75,8 +75,9 @@ namespace GemChase
             {
                 case 0:
                     {
-                        // Starts the fade-out once the sound is no longer playing.
-                        if (this.dinosfx.State != SoundState.Playing)
+                        // Starts the fade-out once the sound has ended; a sound paused while the
+                        // window is out of focus holds the logo.
+                        if (this.dinosfx.State == SoundState.Stopped)
                         {
                             this.FadeDir = 2;
                         }

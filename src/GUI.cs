@@ -261,10 +261,9 @@ namespace GemChase
             }
 
             // Kinds 3 and 4 are the idle loops and -1 is the still head. From the still head there
-            // is a 1 in 150 chance per update of starting an idle loop at a slow speed.
-            if (HeadAnimKind == 3)
-                HeadAnimFrame += HeadAnimSpeed * iMillisecondsPerFrame;
-            else if (HeadAnimKind == -1)
+            // is a 1 in 150 chance per update of starting an idle loop at a slow speed; the loops
+            // advance with the talk kinds below.
+            if (HeadAnimKind == -1)
             {
                 if (game.random.Next(150) == 1)
                 {
@@ -433,6 +432,7 @@ namespace GemChase
                                 game.player.Position.X);
                             ScreenPosition.X = game.player.Position.X + (float)Math.Cos(angle) * 4;
                             ScreenPosition.Y = game.player.Position.Y - (float)Math.Sin(angle) * 4;
+                            ScreenPosition.Z = 0;
                             ScreenPosition = game.GraphicsDevice.Viewport.Project(ScreenPosition, game.cam.Projection, game.cam.View, Matrix.Identity);
                             ScreenPosition.Z = angle;
 

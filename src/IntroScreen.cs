@@ -394,7 +394,7 @@ namespace GemChase
                     break;
                 case 2: //fading out
                     FadeAlpha += 0.2f * e;
-                    MediaPlayer.Volume = 1 - FadeAlpha / 255;
+                    MediaPlayer.Volume = (1 - FadeAlpha / 255) * game.MusicVolume;
                     if (FadeAlpha > 255)
                     {
                         FadeAlpha = 255;

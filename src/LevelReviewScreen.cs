@@ -62,6 +62,8 @@ namespace GemChase
                 GemsCollected += game.CollectedGems[i];
             }
             StationStatus = game.StationPercentStatus;
+            // The prompt waits for this review's tally.
+            ShowAButton = false;
             FadeIn();
         }
 

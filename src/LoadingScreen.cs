@@ -91,16 +91,6 @@ namespace GemChase
                             PressAAlpha = MathHelper.Lerp(PressAAlpha, 0, 0.005f * msec);
                         }
                         pressAColor.A = (byte)PressAAlpha;
-
-                        if (PressAVisible)
-                        {
-                            PressAAlpha = MathHelper.Lerp(PressAAlpha, 255, 0.005f * msec);
-                        }
-                        else
-                        {
-                            PressAAlpha = MathHelper.Lerp(PressAAlpha, 0, 0.005f * msec);
-                        }
-                        pressAColor.A = (byte)PressAAlpha;
                     }
                     break;
                 case 1:

@@ -135,11 +135,11 @@ namespace GemChase
 
             if (growthfactor != 0)
             {
-                // Growth replaces width and height with the raw scale, dropping the 5x factor the
-                // spawn methods apply. A growing particle can shrink on its first frame.
+                // Growth sizes the quad from the scale with the 5x factor the growing spawn
+                // methods apply.
                 scale += growthfactor * deltaT;
-                width = scale;
-                height = scale;
+                width = 5 * scale;
+                height = 5 * scale;
             }
 
             if (WobbleFactor != 0)
@@ -273,6 +273,8 @@ namespace GemChase
             if (growthfactor != 0)
             {
                 scale += growthfactor * gameTime.ElapsedGameTime.Milliseconds;
+                width = scale;
+                height = scale;
             }
 
 
@@ -418,7 +420,7 @@ namespace GemChase
 
         public  void Draw(SpriteBatch spriteBatch,Vector2 Offset)
         {
-            Vector2 Pos = new Vector2(position.X, position.Y);
+            Vector2 Pos = new Vector2(position.X, position.Y) + Offset;
             // UI particles always sample the shared ParticleTex sheet, drawn around the centre of
             // a 128-pixel cell.
             spriteBatch.Draw(psystem.ParticleTex, Pos, SourceRect, color, Rotation, origin, scale, SpriteEffects.None, 0);
@@ -523,6 +525,8 @@ namespace GemChase
                 bp.quadEffect.Dispose();
             }
             deadparticles.Clear();
+            foreach (BaseParticle bp in uIParticles)
+                bp.quadEffect.Dispose();
             uIParticles.Clear();
             quadVertexDecl.Dispose();
   
@@ -693,6 +697,7 @@ namespace GemChase
                     deadparticles[i].currentlife = CurrentLife;
                     deadparticles[i].scale = Scale;
                     deadparticles[i].growthfactor = GrowthFactor;
+                    deadparticles[i].rotationspeed = 0;
                     (deadparticles[i] as Particle).WobbleFactor = WobbleFactor;
                     ((Particle)deadparticles[i]).TextureID = TexID;
                     ((Particle)deadparticles[i]).IsFading = Fade;
@@ -751,6 +756,8 @@ namespace GemChase
                     deadparticles[i].lifespan = LifeSpan;
                     deadparticles[i].currentlife = CurrentLife;
                     deadparticles[i].scale = Scale;
+                    deadparticles[i].growthfactor = 0;
+                    deadparticles[i].rotationspeed = 0;
                     (deadparticles[i] as Particle).WobbleFactor = WobbleFactor;
                     ((Particle)deadparticles[i]).TextureID = TexID;
                     ((Particle)deadparticles[i]).IsFading = Fade;
@@ -854,6 +861,8 @@ namespace GemChase
                     // Each of these overloads sets every field it relies on, because a reused slot
                     // still holds the values of its previous life.
                     deadparticles[i].Rotation = (float)game.random.NextDouble() * 7;
+                    deadparticles[i].rotationspeed = 0;
+                    deadparticles[i].growthfactor = 0;
                     ((AnimParticle)deadparticles[i]).Texture = AnimParticleTex[TexID];
                     deadparticles[i].IsActive = true;
                     // Animated particles never fade, so they stay fully opaque until they expire.
@@ -893,6 +902,7 @@ namespace GemChase
                     deadparticles[i].height = scale;
                     deadparticles[i].Rotation =Rotation;
                     deadparticles[i].rotationspeed = RotationSpeed;
+                    deadparticles[i].growthfactor = 0;
                     ((AnimParticle)deadparticles[i]).Texture = AnimParticleTex[TexID];
                     deadparticles[i].IsActive = true;
                     deadparticles[i].IsFading = false;

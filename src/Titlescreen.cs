@@ -495,9 +495,9 @@ namespace GemChase
 			starmaprotation += 0.00001f*msec;				// starmap rotation
 
 			// The ship respawns only with a 1 in 500 chance per frame once it is off the right
-			// edge. Slower speed goes with a larger scale: speed = 1 - scale, so scale 0.2 to 0.6
+			// or the left edge. Slower speed goes with a larger scale: speed = 1 - scale, so scale 0.2 to 0.6
 			// gives 0.8 to 0.4 px per ms.
-			if (shipPosition.X > 2000)
+			if (shipPosition.X > 2000 || shipPosition.X < -2000)
 			{
 				shipScale = 0.2f + (float)game.random.NextDouble() * 0.4f;
 				if (game.random.Next(500)==1)
