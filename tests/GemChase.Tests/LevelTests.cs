@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -111,7 +113,10 @@ namespace GemChase.Tests
             using (TestGame game = new TestGame())
             {
                 PlayLevel(game, 8);
-                // Empty space up and left of the ship, clear of it and of the gem arrows.
+                // Without the turning backdrop (sky and planet), empty space up and left of the
+                // ship, clear of it and of the gem arrows, stays the same from frame to frame.
+                game.ObjectManager.GameObjects.RemoveAll(o => o is Universe || o is Planet);
+                game.RunFrames(2);
                 Vector3 point = game.player.Position + new Vector3(-2, 1.5f, 0), spot = OnScreen(game, point);
                 Color[] before = Frame(game);
                 float clock = game.TimeCountdown;
@@ -119,6 +124,75 @@ namespace GemChase.Tests
                 game.RunUntil(() => Changed(before, Frame(game), spot, 0, 10) > 100, 5);
                 game.RunUntil(() => Changed(before, Frame(game), spot, 0, 10) == 0, 5);
                 Assert.True(clock - game.TimeCountdown > 0.4f, "smoke gone after " + (clock - game.TimeCountdown) + " s");
+            }
+        }
+
+        [Fact]
+        public void AReusedParticleTakesItsSizeAndSpinFromItsNewSpawn()
+        {
+            using (TestGame game = new TestGame())
+            {
+                game.RunOneFrame();
+                // One slot of each kind, so each spawn reuses the slot of the one before.
+                ParticleSystem particles = new ParticleSystem(game, 1, 1, 0);
+                particles.LoadContent(game.Content);
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                BaseParticle Spawned() => particles.particles.Single();
+                void Frames(int count) { for (int i = 0; i < count; i++) particles.Update(frame); }
+                void Expire() { while (particles.particles.Count > 0) particles.Update(frame); }
+                void Still(float width)
+                {
+                    float rotation = Spawned().Rotation;
+                    Frames(2);
+                    Assert.Equal(rotation, Spawned().Rotation);
+                    Assert.Equal(width, Spawned().width);
+                    Expire();
+                }
+
+                // A growing, spinning explosion grows its quad; a plain one in its slot doesn't
+                // spin or grow.
+                particles.AddAnimParticle(0, Vector3.Zero, 0, 0.01f, 0.001f, 10, 0, 2f);
+                Frames(1);
+                Assert.True(Spawned().width > 2f);
+                Expire();
+                particles.AddAnimParticle(0, Vector3.Zero, 10, 0, 2f);
+                Still(2f);
+
+                // A growing, spinning particle starts at five times its scale and grows from
+                // there; the next in its slot keeps no spin, and a colliding one no growth either.
+                particles.AddParticle(0, Vector3.Zero, Vector3.Zero, Vector3.Zero, true, 10, 0, 2f, false, 0.001f, 0, 1f, 0.01f, Color.White);
+                Frames(1);
+                Assert.True(Spawned().width > 10f);
+                Expire();
+                particles.AddParticle(0, Vector3.Zero, Vector3.Zero, Vector3.Zero, true, 10, 0, 2f, false, 0, 0, Color.White);
+                Still(10f);
+                particles.AddParticle(0, Vector3.Zero, Vector3.Zero, Vector3.Zero, true, 10, 0, 2f, false, 0.001f, 0, 1f, 0.01f, Color.White);
+                Expire();
+                particles.AddParticle(0, Vector3.Zero, Vector3.Zero, Vector3.Zero, true, 10, 0, 2f, false, 0, Color.White);
+                Still(2f);
+            }
+        }
+
+        [Fact]
+        public void ThePlanetShowsThroughItsAtmosphere()
+        {
+            using (TestGame game = new TestGame())
+            {
+                PlayLevel(game, 8);
+                game.GameIsPaused = true;
+                Planet planet = game.ObjectManager.GameObjects.OfType<Planet>().Single();
+                FieldInfo colorMap = typeof(GameObject).GetField("m_ColorMap", BindingFlags.Instance | BindingFlags.NonPublic);
+                Color[] Drawn(Color color)
+                {
+                    Texture2D texture = new Texture2D(game.GraphicsDevice, 1, 1);
+                    texture.SetData(new[] { color });
+                    colorMap.SetValue(planet, texture);
+                    game.RunFrames(2);
+                    return Frame(game);
+                }
+                Color[] dark = Drawn(Color.Black), light = Drawn(Color.White);
+                int changed = dark.Where((c, i) => c != light[i]).Count();
+                Assert.True(changed > 1000, "planet pixels: " + changed);
             }
         }
 

@@ -96,8 +96,9 @@ namespace GemChase.Tests
                 game.RunUntil(() => TestGame.Field<SoundEffectInstance>(game.player, "zapsound").State == SoundState.Playing, 10);
                 game.RunUntil(() => game.CollectedGems.Sum() == 1, 20);
                 game.HeldKeys.Remove(Keys.Space);
-                // A line of speech for the gem.
+                // A line of speech for the gem; the last line of speech has its talk pause too.
                 Assert.NotSame(speech, TestGame.Field<SoundEffectInstance>(game.player, "speech"));
+                game.player.PlaySpeech(55, 1, true);
 
                 int type = System.Array.IndexOf(game.CollectedGems, 1) + 1;
                 Assert.Equal("1/" + game.NeededGems[type - 1], TestGame.Field<string>(game.GameGUI, "GemText" + type));
@@ -165,6 +166,11 @@ namespace GemChase.Tests
                 StationTurret turret = game.ObjectManager.GameObjects.OfType<StationTurret>().First(t => t.TriggerID == 1);
                 Trigger trigger = game.ObjectManager.GameObjects.OfType<Trigger>().First(t => t.Position == new Vector3(35, -25, 0));
                 Assert.False(TestGame.Field<bool>(turret, "IsActive"));
+                // The trigger's box has followed its handle from the start angle to 0.
+                float handle = TestGame.Field<float>(trigger, "ZRotation") + TestGame.Field<float>(trigger, "TriggerRotation");
+                Vector3 box = (trigger.TriggerRect.Min + trigger.TriggerRect.Max) / 2;
+                Assert.Equal(trigger.Position.X + (float)System.Math.Cos(handle) * 0.9f, box.X, 2);
+                Assert.Equal(trigger.Position.Y + (float)System.Math.Sin(handle) * 0.9f, box.Y, 2);
 
                 // The ship drops onto the trigger's handle.
                 game.player.Position = new Vector3((trigger.TriggerRect.Min.X + trigger.TriggerRect.Max.X) / 2, -22, 0);
@@ -175,6 +181,23 @@ namespace GemChase.Tests
                 Mothership mothership = game.ObjectManager.GameObjects.OfType<Mothership>().Single();
                 game.ObjectManager.CreateFighter(mothership, cannon + new Vector3(-50, -42, -50), new Vector3(30, 10, 0), 0, 40);
                 game.RunUntil(() => TestGame.Field<List<Lasershot>>(turret, "shots").Count > 0, 20);
+
+                // A turret mounted a quarter turn clockwise aims at a fighter down and right of its
+                // cannon too, and fires.
+                StationTurret turned = game.ObjectManager.GameObjects.OfType<StationTurret>().Single(t => TestGame.Field<float>(t, "ZRotation") == -MathHelper.PiOver2);
+                turned.Activate();
+                cannon = TestGame.Field<Vector3>(turned, "CannonPosition");
+                Fighter low = (Fighter)game.ObjectManager.CreateFighter(mothership, cannon + new Vector3(-40, -60, -50), new Vector3(30, 10, 0), 0, 40);
+                List<Lasershot> shots = TestGame.Field<List<Lasershot>>(turned, "shots");
+                int before = 0;
+                // A new shot while no other fighter is in its range.
+                game.RunUntil(() =>
+                {
+                    bool fired = shots.Count > before;
+                    before = shots.Count;
+                    return fired && low.Position.X > cannon.X && low.Position.Y < cannon.Y
+                        && game.ObjectManager.GameObjects.OfType<Fighter>().Where(f => Vector3.Distance(f.Position, cannon) < 20).SequenceEqual(new[] { low });
+                }, 20);
             }
         }
 
@@ -231,6 +254,49 @@ namespace GemChase.Tests
                 // The new ship gets some time back.
                 Assert.Equal(2, player.Lives);
                 Assert.Equal(25, game.TimeCountdown, 0);
+            }
+        }
+
+        [Fact]
+        public void AFighterOnThePlaneBouncesOffTheStation()
+        {
+            using (TestGame game = StartLevel(6))
+            {
+                // The station's leftmost box, with open space to its left.
+                BoundingBox wall = game.ObjectManager.GameObjects.OfType<SimpleStationTile>().SelectMany(t => t.CollisionRects).OrderBy(b => b.Min.X).First();
+                float y = (wall.Min.Y + wall.Max.Y) / 2;
+                Mothership mothership = game.ObjectManager.GameObjects.OfType<Mothership>().Single();
+                Fighter fighter = (Fighter)game.ObjectManager.CreateFighter(mothership, new Vector3(wall.Min.X - 3, y, 0), Vector3.Zero, 0, 40);
+                // Its way leads through the wall.
+                List<Vector3> waypoints = TestGame.Field<List<Vector3>>(fighter, "Waypoints");
+                waypoints.Clear();
+                waypoints.Add(new Vector3(wall.Max.X + 10, y, 0));
+                for (int i = 0; i < 60; i++)
+                {
+                    game.RunOneFrame();
+                    Assert.True(fighter.Position.X < wall.Min.X, "fighter at " + fighter.Position + ", wall from x " + wall.Min.X);
+                }
+            }
+        }
+
+        [Fact]
+        public void ArrowsPointFromTheShipToFarGems()
+        {
+            using (TestGame game = StartLevel(12))
+            {
+                game.RunUntil(() => game.ObjectManager.SpawnPortals.Cast<SpawnPortal>().Count(p => p.portalType == PortalType.GemPortal && !p.CanSpawn) >= 2, 20);
+                game.player.Position = new Vector3(5, -55, 0);
+                game.player.Velocity = Vector3.Zero;
+                game.RunFrames(60);
+                Vector3 ship = game.player.Position;
+                List<ArrowRecord> arrows = TestGame.Field<List<ArrowRecord>>(game.GameGUI, "Arrows");
+                Assert.True(arrows.Count >= 2);
+                // Each sits 4 units from the ship in the plane of play, towards its gem.
+                foreach (ArrowRecord arrow in arrows)
+                {
+                    Vector3 expected = game.GraphicsDevice.Viewport.Project(ship + new Vector3((float)System.Math.Cos(arrow.angle) * 4, -(float)System.Math.Sin(arrow.angle) * 4, -ship.Z), game.cam.Projection, game.cam.View, Matrix.Identity);
+                    Assert.True(Vector2.Distance(arrow.position, new Vector2(expected.X, expected.Y)) < 2, "arrow at " + arrow.position + ", expected " + expected);
+                }
             }
         }
 

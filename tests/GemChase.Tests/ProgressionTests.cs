@@ -119,6 +119,9 @@ namespace GemChase.Tests
                 game.RunUntil(() => game.gameState == GameState.gsOutro, 10);
                 game.RunFrames(30);
                 game.Press(Keys.Space);
+                // The music fades out from the player's music volume.
+                float fade = 1 - TestGame.Field<float>(game.outroScreen, "FadeAlpha") / 255;
+                Assert.Equal(game.MusicVolume * fade, Microsoft.Xna.Framework.Media.MediaPlayer.Volume, 3);
                 game.RunUntil(() => game.gameState == GameState.gsMenu, 10);
                 // The table is empty, so the score goes into it.
                 Assert.True(game.titlescreen.enternamescreen.IsActive);
