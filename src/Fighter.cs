@@ -433,12 +433,12 @@ namespace GemChase
 
                 if (BroadCollision())
                 {
-                    int nonCell = DetailCollision();
+                    int hitIndex = DetailCollision();
                     // Any other object is bounced off by reversing Velocity and the shock.
                     // Touching the player (99999) destroys the fighter.
-                    if (nonCell >= 0)
+                    if (hitIndex >= 0)
                     {
-                       if (nonCell < 99999)
+                       if (hitIndex < 99999)
                         {
                             Velocity *= -1;
                             ShockVelocity *= -1;
