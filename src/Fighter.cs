@@ -143,8 +143,7 @@ namespace GemChase
                             // already used box 0 as the coarse test.
                             for (int j = 1; j < m_Manager.m_Engine.player.CollisionRects.Count; j++)
                 {
-                    BoundingBox tbb = CollisionRects[0];
-                    if (tbb.Intersects(m_Manager.m_Engine.player.CollisionRects[j]))
+                    if (CollisionRects[0].Intersects(m_Manager.m_Engine.player.CollisionRects[j]))
                     {
                         return 99999;
                     }
@@ -156,12 +155,9 @@ namespace GemChase
                 {
                     if (m_Manager.GameObjects[i] is StationPortal)
                     {
-                        bool action = false;
                         if ((m_Manager.GameObjects[i] as StationPortal).IsActive)
                         {                       
-                                BoundingBox tbb = CollisionRects[0];
-                                action = tbb.Intersects((m_Manager.GameObjects[i] as StationPortal).PortalRect); ;
-                                if (action)
+                                if (CollisionRects[0].Intersects((m_Manager.GameObjects[i] as StationPortal).PortalRect))
                                 {
                                     (m_Manager.GameObjects[i] as StationPortal).TeleportObject(this);
                                     // After a teleport, -1 is returned so the caller does not
@@ -197,8 +193,7 @@ namespace GemChase
                     // Skip ourselves and objects without collision response
                     if (m_Manager.GameObjects[i] != this && m_Manager.GameObjects[i].CollisionResponse)
                     {
-                        BoundingBox tbb = CollisionRects[0];
-                        if (tbb.Intersects(m_Manager.GameObjects[i].CompleteBoundingBox))
+                        if (CollisionRects[0].Intersects(m_Manager.GameObjects[i].CompleteBoundingBox))
                         {
                             return true;
                         }
