@@ -701,7 +701,7 @@ namespace GemChase
         //Check collision once it is overlapped with others.
         private bool BroadCollision()
         {
-            float closestObject = 10000;
+            float closestDistance = 10000;
 
             for (int i = 0; i < m_Manager.GameObjects.Count; i++)
             {
@@ -759,9 +759,9 @@ namespace GemChase
                     else
                     {
                         //remember the distance of the closest one
-                        if (!(m_Manager.GameObjects[i] is Gem) && (distance < closestObject))
+                        if (!(m_Manager.GameObjects[i] is Gem) && (distance < closestDistance))
                         {
-                            closestObject = distance;
+                            closestDistance = distance;
                         }
 
                         // Refueling is cleared for every non-pickup object and set again while
