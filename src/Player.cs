@@ -817,9 +817,7 @@ namespace GemChase
                         //Triggers activate on contact
                         if (m_Manager.GameObjects[i] is Trigger)
                         {
-                            bool triggerCheck = false;
-                            triggerCheck = CollisionRects[0].Intersects((m_Manager.GameObjects[i] as Trigger).TriggerRect);
-                            if (triggerCheck)
+                            if (CollisionRects[0].Intersects((m_Manager.GameObjects[i] as Trigger).TriggerRect))
                             {
                                 (m_Manager.GameObjects[i] as Trigger).Activate();
                             }
@@ -828,11 +826,9 @@ namespace GemChase
                         //Portal can translate the position
                         if (m_Manager.GameObjects[i] is StationPortal)
                         {
-                            bool PortalCheck = false;
                             if ((m_Manager.GameObjects[i] as StationPortal).IsActive)
                             {
-                                PortalCheck = CollisionRects[0].Intersects((m_Manager.GameObjects[i] as StationPortal).PortalRect);
-                                if (PortalCheck)
+                                if (CollisionRects[0].Intersects((m_Manager.GameObjects[i] as StationPortal).PortalRect))
                                 {
                                     (m_Manager.GameObjects[i] as StationPortal).TeleportObject(this);
                                 }
