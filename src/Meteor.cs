@@ -172,7 +172,7 @@ namespace GemChase
             }
             for (int i = 0; i < m_Manager.GameObjects.Count; i++)            
                 if (m_Manager.GameObjects[i] is Mine)
-                    if (m_Manager.GameObjects[i] != (GameObject)this)
+                    if (m_Manager.GameObjects[i] != this)
                     {
                         distance = Vector3.Distance(this.Position, m_Manager.GameObjects[i].Position);
                         if (distance < 3.5f)
