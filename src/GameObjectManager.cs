@@ -410,8 +410,6 @@ namespace GemChase
                     }
                     else
                     {
-                        BoundingBox tb = GameObjects[i].CompleteBoundingBox;
-
                         // Culling tests the full bounding box against the frustum, so an object
                         // partly on screen (Intersects) still counts as visible and is drawn.
                         if (Cam.ViewFrustum.Contains(GameObjects[i].CompleteBoundingBox) !=
