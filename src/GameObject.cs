@@ -150,8 +150,7 @@ namespace GemChase
             // There are 24 indices, which make 12 lines: four edges per face plus four edges
             // joining the faces. This must stay in step with the 8 vertices and 12 primitives
             // drawn in DrawBounds.
-            short[] inds = new short[] { 0, 1, 0, 2, 1, 3, 2, 3, 4, 5, 4, 6, 5, 7, 6, 7, 0, 4, 1, 5, 2, 6, 3, 7 };
-            index = inds;
+            index = new short[] { 0, 1, 0, 2, 1, 3, 2, 3, 4, 5, 4, 6, 5, 7, 6, 7, 0, 4, 1, 5, 2, 6, 3, 7 };
         }
 
         public abstract void Draw(Effect effect);
