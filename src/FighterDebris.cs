@@ -105,7 +105,6 @@ namespace GemChase
                                  Matrix.CreateRotationY(this.Rotation.Y) *
                                  Matrix.CreateTranslation(this.Position));
 
-            Matrix invMat = Matrix.Invert(m_WorldMatrix);
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matWorld"].SetValue(m_WorldMatrix);
             effect.Parameters["ColorMap"].SetValue(m_ColorMap);
