@@ -700,7 +700,7 @@ namespace GemChase
                     deadparticles[i].rotationspeed = 0;
                     (deadparticles[i] as Particle).WobbleFactor = WobbleFactor;
                     ((Particle)deadparticles[i]).TextureID = TexID;
-                    ((Particle)deadparticles[i]).IsFading = Fade;
+                    deadparticles[i].IsFading = Fade;
                     ((Particle)deadparticles[i]).IsColliding = Colliding;
                     
                     deadparticles[i].color = col;
@@ -760,7 +760,7 @@ namespace GemChase
                     deadparticles[i].rotationspeed = 0;
                     (deadparticles[i] as Particle).WobbleFactor = WobbleFactor;
                     ((Particle)deadparticles[i]).TextureID = TexID;
-                    ((Particle)deadparticles[i]).IsFading = Fade;
+                    deadparticles[i].IsFading = Fade;
                     ((Particle)deadparticles[i]).IsColliding = Colliding;
                     //Alpha must be 0
                     deadparticles[i].color = col;
@@ -817,7 +817,7 @@ namespace GemChase
                     deadparticles[i].growthfactor = GrowthFactor;
                     (deadparticles[i] as Particle).WobbleFactor = WobbleFactor;
                     ((Particle)deadparticles[i]).TextureID = TexID;
-                    ((Particle)deadparticles[i]).IsFading = Fade;
+                    deadparticles[i].IsFading = Fade;
                     ((Particle)deadparticles[i]).IsColliding = Colliding;
 
                     deadparticles[i].color = col;
