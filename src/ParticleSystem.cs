@@ -253,7 +253,7 @@ namespace GemChase
 
             // The frame is taken from the life value before this update advances it, so the shown
             // frame trails life by one step.
-            float renderFrame = TextureFrames * ((float)currentlife / (float)lifespan);
+            float renderFrame = TextureFrames * (currentlife / lifespan);
 
             textureID = (int)Math.Floor(renderFrame);
 
@@ -393,14 +393,14 @@ namespace GemChase
             {
                 if (currentlife <= Mid)
                 {
-                    Alpha = 255 * ((float)currentlife / Mid);
+                    Alpha = 255 * (currentlife / Mid);
 
                     color.A = (byte)Alpha;
                 }
                 else
                 {
 
-                    Alpha = 255 * (((float)currentlife - Mid) / Mid);
+                    Alpha = 255 * ((currentlife - Mid) / Mid);
                     color.A = (byte)(255 - Alpha);
 
                 }
