@@ -994,9 +994,9 @@ namespace GemChase
         }
 
         /// <summary>
-        /// Sorts by Z despite the name: particles with lower Z come first and are drawn first.
+        /// Sorts by Z: particles with lower Z come first and are drawn first.
         /// </summary>
-        private static int CompareY(BaseParticle x, BaseParticle y)
+        private static int CompareZ(BaseParticle x, BaseParticle y)
         {
             if (x.position.Z > y.position.Z)
                 return 1;
@@ -1044,7 +1044,7 @@ namespace GemChase
             }
             // Sorting after each update gives a consistent back-to-front order for alpha blending
             // while depth writes are off.
-            particles.Sort(CompareY);
+            particles.Sort(CompareZ);
         }
 
         /// <summary>
