@@ -28,19 +28,19 @@ namespace GemChase
             {
                 throw new ArgumentNullException("gameTime");
             }
-            float msec = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsedSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // A zero-length frame skips emission to avoid dividing by zero, but the position is
             // still updated.
-            if (msec > 0f)
+            if (elapsedSeconds > 0f)
             {
-                Vector3 velocity = (newPosition - this.previousPosition) / msec;
-                float timeToSpend = this.timeLeftOver + msec;
+                Vector3 velocity = (newPosition - this.previousPosition) / elapsedSeconds;
+                float timeToSpend = this.timeLeftOver + elapsedSeconds;
                 for (float currentTime = -this.timeLeftOver; timeToSpend > this.timeBetweenParticles; currentTime += this.timeBetweenParticles)
                 {
                     timeToSpend -= this.timeBetweenParticles;
                     // mu is the fraction of this frame's movement at which each particle falls;
                     // e.g. leftover 0.01, step 0.02, frame 0.04 gives mu 0.25 then 0.75.
-                    float mu = (currentTime + this.timeBetweenParticles) / msec;
+                    float mu = (currentTime + this.timeBetweenParticles) / elapsedSeconds;
                     Vector3 position = Vector3.Lerp(this.previousPosition, newPosition, mu);
                     this.particleSystem.AddParticle(position, velocity);
                 }
