@@ -81,11 +81,11 @@ namespace GemChase
         /// </summary>
         public void SetRotationAroudPosition(float yaw, float pitch, float roll)
         {
-            Matrix rash = Matrix.CreateFromYawPitchRoll(yaw, pitch, roll);
+            Matrix rotation = Matrix.CreateFromYawPitchRoll(yaw, pitch, roll);
 
-            this.Forward = Vector3.Transform(Vector3.Forward, rash);
-            this.Right = Vector3.Transform(Vector3.Right, rash);
-            this.UpVector = Vector3.Transform(Vector3.Up, rash);
+            this.Forward = Vector3.Transform(Vector3.Forward, rotation);
+            this.Right = Vector3.Transform(Vector3.Right, rotation);
+            this.UpVector = Vector3.Transform(Vector3.Up, rotation);
 
             float distance = Vector3.Distance(this.Position, this.Target);
             Target = Position + Forward * distance;
@@ -97,11 +97,11 @@ namespace GemChase
         /// </summary>
         public void SetRotationAroundTarget(float yaw, float pitch, float roll)
         {
-            Matrix rash = Matrix.CreateFromYawPitchRoll(yaw, pitch, roll);
+            Matrix rotation = Matrix.CreateFromYawPitchRoll(yaw, pitch, roll);
 
-            this.Forward = Vector3.Transform(Vector3.Forward, rash);
-            this.Right = Vector3.Transform(Vector3.Right, rash);
-            this.UpVector = Vector3.Transform(Vector3.Up, rash);
+            this.Forward = Vector3.Transform(Vector3.Forward, rotation);
+            this.Right = Vector3.Transform(Vector3.Right, rotation);
+            this.UpVector = Vector3.Transform(Vector3.Up, rotation);
 
             float distance = Vector3.Distance(this.Position, this.Target);
             Position = Target - Forward * distance;
