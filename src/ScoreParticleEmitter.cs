@@ -32,22 +32,22 @@ namespace GemChase
             {
                 // Projects with the current camera each time, so later chunks follow camera
                 // movement.
-                Vector3 temp = Manager.Game.GraphicsDevice.Viewport.Project(this.Position, Manager.Game.cam.Projection, Manager.Game.cam.View, Matrix.Identity);
+                Vector3 screenPosition = Manager.Game.GraphicsDevice.Viewport.Project(this.Position, Manager.Game.cam.Projection, Manager.Game.cam.View, Matrix.Identity);
                 this.Timer = 25f;
                 if (this.Value >= 10)
                 {                    
-                    this.Manager.AddScoreParticle(new Vector2(temp.X, temp.Y), 10);
+                    this.Manager.AddScoreParticle(new Vector2(screenPosition.X, screenPosition.Y), 10);
                     this.Value -= 10;
 
                 }
                 else if (this.Value >= 5)
                 {   
-                    this.Manager.AddScoreParticle(new Vector2(temp.X, temp.Y), 5);
+                    this.Manager.AddScoreParticle(new Vector2(screenPosition.X, screenPosition.Y), 5);
                     this.Value -= 5;
                 }
                 else if (this.Value >= 1)
                 {
-                    this.Manager.AddScoreParticle(new Vector2(temp.X, temp.Y), 1);
+                    this.Manager.AddScoreParticle(new Vector2(screenPosition.X, screenPosition.Y), 1);
                     this.Value--;
                 }
                 else if (this.Value == 0)
