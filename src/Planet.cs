@@ -76,9 +76,7 @@ namespace GemChase
 
             // Negative angle spins the planet slowly around its own up axis every frame,
             // independent of frame time.
-            var amt = -0.0001f;
-            
-            Rotate(Vector3.Up, amt);
+            Rotate(Vector3.Up, -0.0001f);
         }
 
         /// <summary>
