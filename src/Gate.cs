@@ -219,8 +219,8 @@ namespace GemChase
             // changed render state is restored at the end.
             m_Manager.Graphics.DepthStencilState = DepthStencilState.DepthRead;
 
-            BlendState alphaenabled = m_Manager.m_Engine.GraphicsDevice.BlendState;
-            RasterizerState cellmode = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
+            BlendState savedBlendState = m_Manager.m_Engine.GraphicsDevice.BlendState;
+            RasterizerState savedRasterizerState = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
 
             m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
@@ -239,8 +239,8 @@ namespace GemChase
 
             }
 
-            m_Manager.m_Engine.GraphicsDevice.BlendState = alphaenabled;
-            m_Manager.m_Engine.GraphicsDevice.RasterizerState = cellmode;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = savedBlendState;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = savedRasterizerState;
             m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             // The countdown number is hidden once a level is complete or its completion timer is
@@ -259,8 +259,8 @@ namespace GemChase
                 spritebatch.DrawString(m_Manager.m_Engine.scoreFont, ((int)InactivityTimer).ToString(), new Vector2(spritepos.X, spritepos.Y) - measure,
                     new Color(255, 255, 255, 100));
                 spritebatch.End();
-                m_Manager.m_Engine.GraphicsDevice.BlendState = alphaenabled;
-                m_Manager.m_Engine.GraphicsDevice.RasterizerState = cellmode;
+                m_Manager.m_Engine.GraphicsDevice.BlendState = savedBlendState;
+                m_Manager.m_Engine.GraphicsDevice.RasterizerState = savedRasterizerState;
                 m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
