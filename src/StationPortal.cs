@@ -358,8 +358,8 @@ namespace GemChase
         {
             m_Manager.Graphics.DepthStencilState = DepthStencilState.DepthRead;
 
-            BlendState temp = m_Manager.m_Engine.GraphicsDevice.BlendState;
-            RasterizerState temp2 = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
+            BlendState savedBlendState = m_Manager.m_Engine.GraphicsDevice.BlendState;
+            RasterizerState savedRasterizerState = m_Manager.m_Engine.GraphicsDevice.RasterizerState;
             // No culling, so the quad can be seen from both sides.
             m_Manager.m_Engine.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             m_Manager.m_Engine.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
@@ -400,8 +400,8 @@ namespace GemChase
 
             }
 
-            m_Manager.m_Engine.GraphicsDevice.BlendState = temp;
-            m_Manager.m_Engine.GraphicsDevice.RasterizerState = temp2;
+            m_Manager.m_Engine.GraphicsDevice.BlendState = savedBlendState;
+            m_Manager.m_Engine.GraphicsDevice.RasterizerState = savedRasterizerState;
             m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
