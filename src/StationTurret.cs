@@ -195,8 +195,8 @@ namespace GemChase
                     {
                         // Angle points from the target back to the cannon; adding Pi minus
                         // ZRotation turns it into a cannon angle relative to the mount.
-                        float playerRot = (float)Math.Atan2(CannonPosition.Y - m_Manager.GameObjects[i].Position.Y, CannonPosition.X - m_Manager.GameObjects[i].Position.X);
-                        DestCannonRotation = MathHelper.Pi - ZRotation + playerRot;
+                        float targetAngle = (float)Math.Atan2(CannonPosition.Y - m_Manager.GameObjects[i].Position.Y, CannonPosition.X - m_Manager.GameObjects[i].Position.X);
+                        DestCannonRotation = MathHelper.Pi - ZRotation + targetAngle;
                         DestCannonRotation = MathHelper.WrapAngle(DestCannonRotation);
                         // Only targets giving a relative angle between 0 and Pi are taken, and the
                         // first such fighter found ends the search.
