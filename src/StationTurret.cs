@@ -37,7 +37,7 @@ namespace GemChase
 
         internal int TriggerID;
 
-        float ActiveTimer = 0;
+        float ActiveTime = 0;
         float ActivityTimer = 0;
         float ShootTimer = 0;
         float IdleRotation = 0;
@@ -53,7 +53,7 @@ namespace GemChase
             HasNormalMap = true;
             m_CannonModel = modelcannon;
             m_NormalMap = normalmap;
-            ActiveTimer = ActiveTime;
+            this.ActiveTime = ActiveTime;
             for (int i = 0; i < 10; i++)
             {
                 retiredshots.Add(new Lasershot(m_Manager.m_Engine, this, Color.White, Vector3.Zero, m_Manager.m_Engine.EnemyLaserTex, 0, 1.0f));
@@ -101,7 +101,7 @@ namespace GemChase
         {
             // Timers fall by 0.01 per millisecond, one unit per 100 ms, so ActiveTime 5 gives 50
             // units lasting 5 seconds. Each trigger restarts the full countdown.
-            ActivityTimer = ActiveTimer*10;
+            ActivityTimer = ActiveTime*10;
             IsActive = true;
             // Sounds play only when the player is within 20 units.
             if (Vector3.Distance(Position, m_Manager.m_Engine.player.Position) < 20)
