@@ -432,10 +432,10 @@ namespace GemChase
                 ATimer -= 0.01f * time;
                 if (ATimer <= 0)
                 {
-                    int num = m_Manager.random.Next(CollisionRects.Count);
-                    NextParticlePos.X = CollisionRects[num].Min.X + (float)(m_Manager.random.NextDouble()) * (CollisionRects[num].Max.X - CollisionRects[num].Min.X);
-                    NextParticlePos.Y = CollisionRects[num].Min.Y + (float)(m_Manager.random.NextDouble()) * (CollisionRects[num].Max.Y - CollisionRects[num].Min.Y);
-                    NextParticlePos.Z = CollisionRects[num].Min.Z + (float)(m_Manager.random.NextDouble()) * (CollisionRects[num].Max.Z - CollisionRects[num].Min.Z);
+                    int rectIndex = m_Manager.random.Next(CollisionRects.Count);
+                    NextParticlePos.X = CollisionRects[rectIndex].Min.X + (float)(m_Manager.random.NextDouble()) * (CollisionRects[rectIndex].Max.X - CollisionRects[rectIndex].Min.X);
+                    NextParticlePos.Y = CollisionRects[rectIndex].Min.Y + (float)(m_Manager.random.NextDouble()) * (CollisionRects[rectIndex].Max.Y - CollisionRects[rectIndex].Min.Y);
+                    NextParticlePos.Z = CollisionRects[rectIndex].Min.Z + (float)(m_Manager.random.NextDouble()) * (CollisionRects[rectIndex].Max.Z - CollisionRects[rectIndex].Min.Z);
 
                     m_Manager.m_Engine.Particles.AddAnimParticle(1, NextParticlePos,(float)m_Manager.random.Next(100), 0.0f, 100, 0, 3.0f);
                     m_Manager.SmokeParticles.AddParticle(NextParticlePos, Vector3.Up * 2.0f);
