@@ -264,15 +264,12 @@ namespace GemChase
         /// </summary>
         bool DetailCollision(int index)
         {
-            bool result=false;
             for (int i = 0; i < CollisionRects.Count; i++)
             {
                 for (int j = 0; j < m_Manager.GameObjects[index].CollisionRects.Count; j++)
                 {
-                    // Returns on the first overlapping pair; the result of earlier pairs is not
-                    // kept.
-                    result = CollisionRects[i].Intersects(m_Manager.GameObjects[index].CollisionRects[j]);
-                    if(result)
+                    // Returns on the first overlapping pair.
+                    if(CollisionRects[i].Intersects(m_Manager.GameObjects[index].CollisionRects[j]))
                         return true;
                 }
             }
