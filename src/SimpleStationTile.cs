@@ -434,7 +434,7 @@ namespace GemChase
                     NextParticlePos.Y = CollisionRects[rectIndex].Min.Y + (float)(m_Manager.random.NextDouble()) * (CollisionRects[rectIndex].Max.Y - CollisionRects[rectIndex].Min.Y);
                     NextParticlePos.Z = CollisionRects[rectIndex].Min.Z + (float)(m_Manager.random.NextDouble()) * (CollisionRects[rectIndex].Max.Z - CollisionRects[rectIndex].Min.Z);
 
-                    m_Manager.m_Engine.Particles.AddAnimParticle(1, NextParticlePos,(float)m_Manager.random.Next(100), 0.0f, 100, 0, 3.0f);
+                    m_Manager.m_Engine.Particles.AddAnimParticle(1, NextParticlePos,m_Manager.random.Next(100), 0.0f, 100, 0, 3.0f);
                     m_Manager.SmokeParticles.AddParticle(NextParticlePos, Vector3.Up * 2.0f);
                     ATimer = 3.0f + (float)m_Manager.random.NextDouble();
                 }
@@ -458,7 +458,7 @@ namespace GemChase
             base.Die();
             if (Vector3.Distance(Position, m_Manager.m_Engine.player.Position) < 20)
                     m_Manager.m_Engine.PlaySound(4 + m_Manager.random.Next(3), 1);
-            m_Manager.m_Engine.Particles.AddAnimParticle(1, Position + Vector3.Backward * 0.6f, (float)m_Manager.random.Next(100), 0.0f, 100, 0, 3.0f + (float)(m_Manager.random.NextDouble() * 4.0));
+            m_Manager.m_Engine.Particles.AddAnimParticle(1, Position + Vector3.Backward * 0.6f, m_Manager.random.Next(100), 0.0f, 100, 0, 3.0f + (float)(m_Manager.random.NextDouble() * 4.0));
             // The loop bound is re-rolled on every iteration, so the debris count is random but
             // not uniform in 3 to 7.
             for (int i = 0; i < m_Manager.random.Next(5) + 3; i++)
