@@ -136,7 +136,7 @@ namespace GemChase
             // per ms, a timer of 30 lasts about 3 seconds.
             if (InactivityTimer > 0f)
             {
-                InactivityTimer -= 0.01f * (float)gameTime.ElapsedGameTime.Milliseconds;
+                InactivityTimer -= 0.01f * gameTime.ElapsedGameTime.Milliseconds;
                 if (InactivityTimer <= 0f)
                 {
                     IsActive = true;
@@ -145,18 +145,18 @@ namespace GemChase
 
                 // The fade covers 1 alpha per 1000 ms, so the portal is fully hidden after about 1
                 // second and fades back in over the same time once active.
-                portalAlpha = (float)Math.Max(0f, portalAlpha - 0.001f * (float)gameTime.ElapsedGameTime.Milliseconds);
+                portalAlpha = Math.Max(0f, portalAlpha - 0.001f * gameTime.ElapsedGameTime.Milliseconds);
             }
             else
             {
-                portalAlpha = (float)Math.Min(1f, portalAlpha + 0.001f * (float)gameTime.ElapsedGameTime.Milliseconds);
+                portalAlpha = Math.Min(1f, portalAlpha + 0.001f * gameTime.ElapsedGameTime.Milliseconds);
             }
 
             // At 0.07 frames per ms the 64-frame flash lasts about 0.9 seconds; alpha climbs over
             // frames 0 to 32 and falls over 32 to 64.
             if (FlashAnimFrame >= 0f)
             {
-                FlashAnimFrame += 0.07f * (float)gameTime.ElapsedGameTime.Milliseconds;
+                FlashAnimFrame += 0.07f * gameTime.ElapsedGameTime.Milliseconds;
 
                 if (FlashAnimFrame < 32f) // Fade In
                 {
@@ -179,7 +179,7 @@ namespace GemChase
 
             // The portal animation loops through 64 sheet frames at 0.04 per ms, about 1.6 seconds
             // per loop.
-            AnimFrame += 0.04f * (float)gameTime.ElapsedGameTime.Milliseconds;
+            AnimFrame += 0.04f * gameTime.ElapsedGameTime.Milliseconds;
 
             if (AnimFrame > 63f)
             {
@@ -497,7 +497,7 @@ namespace GemChase
                     float tilesizex = 0.125f;
                     float tilesizey = 0.125f;
                     int tilex = Pattern % 8;
-                    int tiley = (int)Math.Floor((double)(Pattern / 8));
+                    int tiley = Pattern / 8;
 
                     if (!flip)
                     {
