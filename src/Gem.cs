@@ -187,9 +187,9 @@ namespace GemChase
                 // When not zapped, the gem shrinks back at the same rate but never below its
                 // resting size.
                 if (!isMasterGem)
-                    Scale = (float)Math.Max(1.0f, Scale - (.001f * gameTime.ElapsedGameTime.Milliseconds));
+                    Scale = Math.Max(1.0f, Scale - (.001f * gameTime.ElapsedGameTime.Milliseconds));
                 else
-                    Scale = (float)Math.Max(8.0f, Scale - (.001f * gameTime.ElapsedGameTime.Milliseconds));
+                    Scale = Math.Max(8.0f, Scale - (.001f * gameTime.ElapsedGameTime.Milliseconds));
             }
             // Spins at 0.0003 radians per millisecond, which is 0.3 radians per second on each
             // axis.
