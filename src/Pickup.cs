@@ -121,7 +121,7 @@ namespace GemChase
             TimeAlive = 0;
             // Each spawn grows in from nothing.
             Scale = 0;
-            pickupType = (PickupType)pickuptype;
+            pickupType = pickuptype;
             
             // Model and textures are indexed into the owner's arrays, which must hold models 0 to
             // 4, colormaps 0 to 3 and normalmaps 0 to 3. An unlisted type keeps the previous
