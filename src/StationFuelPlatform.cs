@@ -47,8 +47,8 @@ namespace GemChase
                 if (BlinkTimer <= 0)
                 {
                     BlinkTimer = 1000;
-                    m_Manager.m_Engine.Particles.AddParticle(21, Position+new Vector3(0.9f,2.3f,-2.9f), Vector3.Zero, Vector3.Zero, false, (float)Math.PI / 2, 0, 40, 0.14f, 0, 0);
-                    m_Manager.m_Engine.Particles.AddParticle(21, Position+new Vector3(-0.9f,2.3f,-2.9f), Vector3.Zero, Vector3.Zero, false, (float)Math.PI / 2, 0, 40, 0.14f, 0, 0);
+                    m_Manager.m_Engine.Particles.AddParticle(21, Position+new Vector3(0.9f,2.3f,-2.9f), Vector3.Zero, Vector3.Zero, false, MathHelper.PiOver2, 0, 40, 0.14f, 0, 0);
+                    m_Manager.m_Engine.Particles.AddParticle(21, Position+new Vector3(-0.9f,2.3f,-2.9f), Vector3.Zero, Vector3.Zero, false, MathHelper.PiOver2, 0, 40, 0.14f, 0, 0);
         	}
             }
             else
