@@ -161,18 +161,18 @@ namespace GemChase
             {
                 // The roll 0 to 99 maps to types 1 to 5. The cut points 15, 50, 75 and 95 give
                 // 15%, 35%, 25%, 20% and 5%.
-                int PickupType = m_Manager.random.Next(100);
-                if (PickupType < 15)
-                    PickupType = 1;
-                else if (PickupType >= 15 && PickupType < 50)
-                    PickupType = 2;
-                else if (PickupType >= 50 && PickupType < 75)
-                    PickupType = 3;
-                else if (PickupType >= 75 && PickupType < 95)
-                    PickupType = 4;
-                else if (PickupType >= 95 && PickupType < 100)
-                    PickupType = 5;
-                SpawnObject = m_Manager.m_Engine.CreatePickup(this, PickupType,
+                int pickupType = m_Manager.random.Next(100);
+                if (pickupType < 15)
+                    pickupType = 1;
+                else if (pickupType >= 15 && pickupType < 50)
+                    pickupType = 2;
+                else if (pickupType >= 50 && pickupType < 75)
+                    pickupType = 3;
+                else if (pickupType >= 75 && pickupType < 95)
+                    pickupType = 4;
+                else if (pickupType >= 95 && pickupType < 100)
+                    pickupType = 5;
+                SpawnObject = m_Manager.m_Engine.CreatePickup(this, pickupType,
                     new Microsoft.Xna.Framework.Vector3(Position.X, Position.Y, Position.Z + 0.4f));
             }
         }
@@ -280,20 +280,20 @@ namespace GemChase
                 if (portalType == PortalType.ExtraPortal)
                 {
                     // 10%, 10%, 45%, 30%, 5% for the pickup types, hardcoded
-                    int PickupType = m_Manager.random.Next(100);
+                    int pickupType = m_Manager.random.Next(100);
                     // The values 0 to 4 are cast straight to PickupType, so the enum order must
                     // follow this table.
-                    if (PickupType < 10)
-                        PickupType = 0;
-                    else if (PickupType >= 10 && PickupType < 20)
-                        PickupType = 1;
-                    else if (PickupType >= 20 && PickupType < 65)
-                        PickupType = 2;
-                    else if (PickupType >= 65 && PickupType < 95)
-                        PickupType = 3;
-                    else if (PickupType >= 95 && PickupType < 100)
-                        PickupType = 4;
-                    (SpawnObject as Pickup).Reset((GemChase.PickupType)PickupType);
+                    if (pickupType < 10)
+                        pickupType = 0;
+                    else if (pickupType >= 10 && pickupType < 20)
+                        pickupType = 1;
+                    else if (pickupType >= 20 && pickupType < 65)
+                        pickupType = 2;
+                    else if (pickupType >= 65 && pickupType < 95)
+                        pickupType = 3;
+                    else if (pickupType >= 95 && pickupType < 100)
+                        pickupType = 4;
+                    (SpawnObject as Pickup).Reset((PickupType)pickupType);
                     // The same instance is added again. CanSpawn is cleared next, so Update cannot
                     // add it a second time until EnableRespawn runs.
                     m_Manager.GameObjects.Add(SpawnObject);
