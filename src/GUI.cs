@@ -508,10 +508,10 @@ namespace GemChase
                     game.player.PlaySpeech(16 + game.random.Next(2), 1f, true);
 
                 {
-                    int oldMinuteRemaining = iSeconds / 60;
+                    int minutesRemaining = iSeconds / 60;
                     // The minutes text pulses only when the minute value changes, not every
                     // second.
-                    if (oldMinuteRemaining.ToString() != CountDownMinutes)
+                    if (minutesRemaining.ToString() != CountDownMinutes)
                     {
                         CountDownMinutes = (iSeconds / 60).ToString();
                         MinutesSize = 4f;
