@@ -652,7 +652,7 @@ namespace GemChase
             spriteBatch.DrawString(GUIFont, GemText6, GemBoardPos + GemTextPos6, Color.Black);
 
             for (int i = 0; i < Arrows.Count; i++)
-                spriteBatch.Draw(Arrow, Arrows[i].position, null, Arrows[i].color, (float)(Arrows[i].angle),
+                spriteBatch.Draw(Arrow, Arrows[i].position, null, Arrows[i].color, Arrows[i].angle,
                     new Vector2(32, 32), 1, SpriteEffects.None, 0);
 
             // This reuses the gem overlay sprite, scaled up and tinted red, as the alert glow over
