@@ -59,7 +59,7 @@ namespace GemChase
         {
             // This is only the millisecond component of the elapsed span, so it stays between 0
             // and 999.
-            int GlobalGameTime = gameTime.ElapsedGameTime.Milliseconds;
+            int msecs = gameTime.ElapsedGameTime.Milliseconds;
             switch (FadeDir)
             {
                 #region NoFade
@@ -70,7 +70,7 @@ namespace GemChase
                 case 1:
                     // At 0.3 per millisecond, a full fade from 0 to 255 takes 850 ms. The menu
                     // music fades out while the picture fades in.
-                    FadeAlpha += 0.3f * GlobalGameTime;
+                    FadeAlpha += 0.3f * msecs;
                     MediaPlayer.Volume = (1f - FadeAlpha / 255f) * game.MusicVolume;
                     if (FadeAlpha >= 255)
                     {
@@ -88,7 +88,7 @@ namespace GemChase
                 #endregion
                 #region FadeOut
                 case 2:
-                    FadeAlpha -= 0.3f * GlobalGameTime;
+                    FadeAlpha -= 0.3f * msecs;
                     // The credits song fades out along with the picture. The owner's music
                     // restarts only after the alpha reaches 0.
                     MediaPlayer.Volume = (FadeAlpha / 255f)*game.MusicVolume;
