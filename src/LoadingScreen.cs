@@ -126,7 +126,7 @@ namespace GemChase
                 rotationTimer = 0;
                 // Each step is pi/4, giving eight positions per turn and one step per 50 ms or
                 // more.
-                rotation += 0.7853982f;
+                rotation += MathHelper.PiOver4;
             }
 
             game.GraphicsDevice.Clear(Color.Black);
