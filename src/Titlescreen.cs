@@ -454,29 +454,29 @@ namespace GemChase
 
 				switch (FadeDir)
 				{
-				case 0:		// FADE_IN
+				case FADE_IN:
 					HeadingAlpha += 0.4f*msec;
 					if (HeadingAlpha > 255) HeadingAlpha = 255;
 					break;
-				case 1:		// FADE_OUT
+				case FADE_OUT:
 					// Initial fade from black: 0.3 per ms means about 850 ms from 255 to 0, while
 					// music volume rises inversely.
 					FadeAlpha -= 0.3f * msec;
 					if (FadeAlpha <= 0)
 					{
 						FadeAlpha = 0;
-						FadeDir = 0;
+						FadeDir = FADE_IN;
 					}
 					MediaPlayer.Volume = (1 - FadeAlpha / 255) * game.MusicVolume;
 					break;
-				case 2: // FADE_TransitionOut
+				case FADE_TransitionOut:
 					// Fade to black before starting the game; LoadGame is called only once because
 					// FadeDir goes to 0 when alpha reaches 255.
 					FadeAlpha += 0.3f * msec;
 					if (FadeAlpha >= 255)
 					{
 						FadeAlpha = 255;
-						FadeDir = 0;
+						FadeDir = FADE_IN;
 						if (Guide.IsTrialMode) // Force expert mode each time you start the trial version
 							game.ActLevel = 3;
 						game.LoadGame();
@@ -629,7 +629,7 @@ namespace GemChase
 
 			// The black fade rectangle is drawn last so it covers everything, including
 			// sub-screens.
-			if (FadeDir != 0)	// last for special coloring code
+			if (FadeDir != FADE_IN)	// last for special coloring code
 				spritebatch.Draw(game.blankTexture, new Rectangle(0, 0, 1280, 720), new Color((byte)0, (byte)0, (byte)0, (byte)FadeAlpha));
 			spritebatch.End();
 		}
