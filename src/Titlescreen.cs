@@ -14,9 +14,9 @@ namespace GemChase
 	/// </summary>
 	internal class Titlescreen
 	{
-		private const byte FADE_IN = (byte) 0;
-		private const byte FADE_OUT = (byte) 1;
-		private const byte FADE_TransitionOut = (byte) 2;
+		private const byte FADE_IN = 0;
+		private const byte FADE_OUT = 1;
+		private const byte FADE_TransitionOut = 2;
 		
 		Vector2 shipPosition = new Vector2(2000, 260);
 		Vector2 shipVelocity = new Vector2(-0.2f, 0);
