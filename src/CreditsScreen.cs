@@ -56,7 +56,7 @@ namespace GemChase
             switch ( FadeDir ) {
             case 1:
                 // At 0.3 alpha per millisecond a full fade from 0 to 255 takes about 850 ms.
-                FadeAlpha += 0.3f * (float)( timeDelta );
+                FadeAlpha += 0.3f * timeDelta;
                 // Music volume falls as the screen appears, reaching silence just before the
                 // credits song starts.
                 MediaPlayer.Volume = ( 1.0f - FadeAlpha / 255 ) * game.MusicVolume;
@@ -74,7 +74,7 @@ namespace GemChase
                 }
                 break;
             case 2:
-                FadeAlpha -= 0.3f * (float)( timeDelta );
+                FadeAlpha -= 0.3f * timeDelta;
                 MediaPlayer.Volume = FadeAlpha / 255 * game.MusicVolume;
                 if ( FadeAlpha <= 0 )
                 {

@@ -151,8 +151,8 @@ namespace GemChase
                     PressAVisible = !PressAVisible;
                 }
 
-                if (PressAVisible) PressAAlpha = MathHelper.Lerp(PressAAlpha, 255, .005f * (float)dt);
-                else PressAAlpha = MathHelper.Lerp(PressAAlpha, 0, .005f * (float)dt);
+                if (PressAVisible) PressAAlpha = MathHelper.Lerp(PressAAlpha, 255, .005f * dt);
+                else PressAAlpha = MathHelper.Lerp(PressAAlpha, 0, .005f * dt);
                 PressAColor.A = (byte)PressAAlpha;
             }
 
@@ -160,7 +160,7 @@ namespace GemChase
             {
                 case 1:
                     // At 0.6 per millisecond, 255 falls to 0 in about 425 ms.
-                    FadeAlpha -= .6f*(float)dt;
+                    FadeAlpha -= .6f*dt;
                     if (FadeAlpha <= 0)
                     {
                         FadeAlpha = 0;
@@ -180,7 +180,7 @@ namespace GemChase
                     PressAColor.A = (byte)FadeAlpha;
                     break;
                 case 2:
-                    FadeAlpha += .6f*(float)dt;
+                    FadeAlpha += .6f*dt;
                     if (FadeAlpha >= 255)
                     {
                         CalcTimer = 2;

@@ -183,13 +183,13 @@ namespace GemChase
 
             // Help overlay fades at the same 0.3 alpha per millisecond, clamped to 0..255.
             if (HelpScreenActive)
-                HelpScreenAlpha = Math.Min(HelpScreenAlpha + 0.3f * (float)(timeDelta), 255);
+                HelpScreenAlpha = Math.Min(HelpScreenAlpha + 0.3f * timeDelta, 255);
             else
-                HelpScreenAlpha = Math.Max(HelpScreenAlpha - 0.3f * (float)(timeDelta), 0);
+                HelpScreenAlpha = Math.Max(HelpScreenAlpha - 0.3f * timeDelta, 0);
 
             switch ( FadeDir ) {
             case 1:
-                FadeAlpha -= 0.3f * (float)( timeDelta );
+                FadeAlpha -= 0.3f * timeDelta;
                 if ( FadeAlpha <= 0 )
                 {
                     FadeAlpha = 0;
@@ -207,7 +207,7 @@ namespace GemChase
                 break;
 
             case 2:
-                FadeAlpha += 0.3f * (float)( timeDelta );
+                FadeAlpha += 0.3f * timeDelta;
                 if ( FadeAlpha >= 255 )
                 {
                     FadeAlpha= 255;

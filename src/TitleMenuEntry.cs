@@ -62,7 +62,7 @@ namespace GemChase
         /// </summary>
         public void Update(GameTime gameTime, float Alpha)
         {
-            Rotation = MathHelper.Lerp(Rotation, DestRotation, 0.003f * (float)gameTime.ElapsedGameTime.Milliseconds);
+            Rotation = MathHelper.Lerp(Rotation, DestRotation, 0.003f * gameTime.ElapsedGameTime.Milliseconds);
         }
 
         public void Draw(SpriteBatch spriteBatch)
