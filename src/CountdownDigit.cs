@@ -38,7 +38,7 @@ namespace GemChase
                 return;
             }
             // At 0.006 per ms it takes about 833 ms to grow from 1 to 6.
-            Size = (float)Math.Min(Size + 0.006f * gameTime.ElapsedGameTime.Milliseconds, 6f);
+            Size = Math.Min(Size + 0.006f * gameTime.ElapsedGameTime.Milliseconds, 6f);
 
             // Alpha runs from 1 to 0 as Size goes from 1 to 6, e.g. Size 3.5 gives 0.5, byte 127.
             Alpha = 1 - (Size - 1) / 5;
