@@ -139,7 +139,7 @@ namespace GemChase
         /// </summary>
         public void Draw(SpriteBatch spritebatch)
         {
-            // The alpha lies in 0 to 255 before the byte cast, because both fade directions clamp
+            // The alpha lies in 0 to 255 before the cast, because both fade directions clamp
             // it.
             if (FadeAlpha > 0)
             {

@@ -128,7 +128,7 @@ namespace GemChase
                         // Wraps to 0 only after passing 100, so the cycle is 0, 10, ... 100, 0.
                         if (MusicVol > 100) MusicVol = 0;
 
-                        game.MusicVolume = (((float)MusicVol) / 100); ;
+                        game.MusicVolume = (((float)MusicVol) / 100);
                         // Music volume is applied to MediaPlayer right away. Sound volume takes
                         // effect with the next effect played, including the confirm sound below at
                         // the new level.

@@ -354,7 +354,7 @@ namespace GemChase
                 // UI frames form a grid eight cells wide. TextureID 10 is column 2, row 1, which
                 // is the source rectangle starting at (256, 128).
                 int x = textureID % 8;
-                int y = (int)Math.Floor((float)(textureID / 8));
+                int y = textureID / 8;
                
                 SourceRect.X = x * 128;
                 SourceRect.Y = y * 128;
