@@ -200,7 +200,6 @@ namespace GemChase
 
         public override void Draw(Effect effect)
         {
-            Matrix.Invert(m_WorldMatrix);
             // Scale is applied first so the gem grows about its own centre before it is rotated
             // and moved into place.
             m_WorldMatrix = Matrix.CreateScale(Scale) * Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(Rotation.Y) * Matrix.CreateRotationZ(Rotation.Z) * Matrix.CreateTranslation(Position);

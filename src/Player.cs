@@ -1183,9 +1183,6 @@ namespace GemChase
                             Matrix.CreateRotationX(Wobble.Y) *
                             Matrix.CreateTranslation(Position);
             
-            // The inverted matrix is discarded here; only DrawDepth uses an inverse.
-            Matrix.Invert(m_WorldMatrix);
-
             //effect assignment
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matWorld"].SetValue(m_WorldMatrix);

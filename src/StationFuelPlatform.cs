@@ -92,8 +92,6 @@ namespace GemChase
 
         public override void Draw(Effect effect)
         {
-            Matrix.Invert(m_WorldMatrix);
-
             // The world matrix is a pure translation, so the platform is never rotated or scaled.
             m_WorldMatrix = Matrix.CreateTranslation(Position);
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);

@@ -264,7 +264,6 @@ namespace GemChase
 
         public override void Draw(Effect effect)
         {
-            Matrix rot = Matrix.Invert(m_WorldMatrix);
             m_WorldMatrix = Matrix.CreateRotationZ(ZRotation) * Matrix.CreateTranslation(Position);
             effect.Parameters["matWorldViewProj"].SetValue(m_WorldMatrix * m_Manager.Cam.View * m_Manager.Cam.Projection);
             effect.Parameters["matWorld"].SetValue(m_WorldMatrix);
