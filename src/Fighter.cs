@@ -544,11 +544,7 @@ namespace GemChase
         }
         public override void Draw(Effect effect)
         {
-            // Unused locals; the model is oriented only by ShipRotation.
-            Vector3 actwp = Waypoints[ActWaypoint];
-
-
-            Vector3 upVector = Vector3.Normalize(Vector3.Up+ RotationForwardVector);
+            // The model is oriented only by ShipRotation.
             float angle = (float)Math.Atan2(m_Manager.m_Engine.player.Position.Y - Position.Y, m_Manager.m_Engine.player.Position.X - Position.X) + MathHelper.Pi;
             Vector3 tarvec = new Vector3((float)Math.Cos(angle), (float)Math.Sin(angle), 0);
             RotationDir = Vector3.Lerp(RotationDir, tarvec, 0.01f);
