@@ -111,7 +111,6 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            // SaveState restores the render state changed by the passes.
             for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)
             {
                 effect.CurrentTechnique.Passes[j].Apply();

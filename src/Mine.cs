@@ -204,7 +204,6 @@ namespace GemChase
             effect.Parameters["ColorMap"].SetValue(m_ColorMap);
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
-            // SaveState restores the device render state when End is called.
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 effect.CurrentTechnique.Passes[i].Apply();

@@ -106,7 +106,6 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            // SaveState restores the device state after the passes.
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 effect.CurrentTechnique.Passes[i].Apply();

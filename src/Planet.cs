@@ -137,8 +137,6 @@ namespace GemChase
             m_Manager.m_Engine.GraphicsDevice.DepthStencilState = DepthStencilState.None;
             m_Manager.Graphics.BlendState = BlendState.NonPremultiplied;
 
-            // SaveState lets BasicEffect restore the render states its passes change when End is
-            // called.
             quadEffect.Texture = atmosphere;
             // Low alpha keeps the atmosphere a faint overlay over the planet.
             quadEffect.Alpha = 0.2f;

@@ -109,7 +109,6 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);            
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            // SaveState restores the device states the passes change once End is called.
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 effect.CurrentTechnique.Passes[i].Apply();

@@ -102,7 +102,6 @@ namespace GemChase
 
             effect.Parameters["vecLightDir"].SetValue(m_Manager.LightPosition);
             
-            // SaveState restores the device render state when End is called.
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 effect.CurrentTechnique.Passes[i].Apply();

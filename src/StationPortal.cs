@@ -202,8 +202,6 @@ namespace GemChase
             effect.Parameters["NormalMap"].SetValue(m_NormalMap);
             effect.Parameters["diffuseColor"].SetValue(color.ToVector4());
 
-            // SaveState restores the device state when End is called, so the shader's state
-            // changes do not reach later draws.
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 // Pass the transform matrix world and normal mapping into HLSL shader
