@@ -122,8 +122,6 @@ namespace GemChase
                     myDevice.DrawUserIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.LineList, points, 0, 8, index, 0, 12);
                 }
             }
-            // The device's earlier vertex declaration is restored so that later draws are not left
-            // with the line layout.
         }
 
         /// <summary>
