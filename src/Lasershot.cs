@@ -42,9 +42,9 @@ namespace GemChase
 
 
 
-        public Lasershot(GemChaseGame GameScreen, GameObject Owner, Color Col, Vector3 Position, Texture2D Tex, float Direction, float size)
+        public Lasershot(GemChaseGame game, GameObject Owner, Color Col, Vector3 Position, Texture2D Tex, float Direction, float size)
         {
-            game = GameScreen;
+            this.game = game;
             owner = Owner;
             // Speed is in units per millisecond; fighter shots cover 25 units per second, turret
             // shots 35, others 10.

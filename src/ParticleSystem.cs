@@ -483,13 +483,13 @@ namespace GemChase
         /// <summary>
         /// No-default constructor
         /// </summary>
-        /// <param name="gamescreen"></param>
+        /// <param name="game"></param>
         /// <param name="particleCount"></param>
         /// <param name="animparticleCount"></param>
         /// <param name="uiparticleCount"></param>
-        public ParticleSystem(GemChaseGame gamescreen,int particleCount, int animparticleCount,int uiparticleCount)
+        public ParticleSystem(GemChaseGame game,int particleCount, int animparticleCount,int uiparticleCount)
         {
-            game = gamescreen;
+            this.game = game;
             this.particleCount = particleCount;
             this.animparticleCount = animparticleCount;
             this.uiparticleCount = uiparticleCount;

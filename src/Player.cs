@@ -380,7 +380,7 @@ namespace GemChase
             if (m_Manager.m_Engine.GoTimer > 0) return;
             //Tick calcuation
 
-            float deltatime = 0.00001f * ((float)gameTime.ElapsedGameTime.Milliseconds);
+            float speedStep = 0.00001f * ((float)gameTime.ElapsedGameTime.Milliseconds);
             //whether the player moved
             bool MoveAction = false;
 
@@ -393,7 +393,7 @@ namespace GemChase
                     if (Fuel > 0)
                     {
                         //set speed and division speed
-                        Velocity.Y = Math.Min(Velocity.Y + deltatime, MAXSPEED);
+                        Velocity.Y = Math.Min(Velocity.Y + speedStep, MAXSPEED);
                         DestRotation.X = 0.0f;
                         SpawnSmoke(UserInput.Up);
                         MoveAction = true;
@@ -408,7 +408,7 @@ namespace GemChase
                     if (Fuel > 0 && Refueling == false)
                     {
                         //set speed and division speed
-                        Velocity.Y = Math.Max(Velocity.Y - deltatime, -MAXSPEED);
+                        Velocity.Y = Math.Max(Velocity.Y - speedStep, -MAXSPEED);
                         DestRotation.X = MathHelper.Pi;
                         SpawnSmoke(UserInput.Down);
                         MoveAction = true;
@@ -423,7 +423,7 @@ namespace GemChase
                     if (Fuel > 0)
                     {
                         //set speed and division speed and rotate the posturelike the flying game design.
-                        Velocity.X = Math.Max(Velocity.X - deltatime, -MAXSPEED);
+                        Velocity.X = Math.Max(Velocity.X - speedStep, -MAXSPEED);
                         // Left and right each set a bank and a yaw; Update eases the ship toward
                         // them.
                         DestRotation.Z = MathHelper.Pi / 4;
@@ -442,7 +442,7 @@ namespace GemChase
                     if (Fuel > 0)
                     {
                         //set speed and division speed and adjust the posture same as the flying game.
-                        Velocity.X = Math.Min(Velocity.X + deltatime, MAXSPEED);
+                        Velocity.X = Math.Min(Velocity.X + speedStep, MAXSPEED);
                         DestRotation.Z = -MathHelper.Pi / 4;
                         DestRotation.Y = MathHelper.PiOver2;
                         SpawnSmoke(UserInput.Right);

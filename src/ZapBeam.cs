@@ -29,10 +29,10 @@ namespace GemChase
 
         public Gem ZappedGem;
 
-        public ZapBeam(GemChaseGame GameScreen, GameObject Owner, Texture2D Tex, SoundEffectInstance zapSound)
+        public ZapBeam(GemChaseGame game, GameObject Owner, Texture2D Tex, SoundEffectInstance zapSound)
         {
             zapsound = zapSound;
-            game = GameScreen;
+            this.game = game;
             owner = Owner;
             color = Color.White;
             texture = Tex;
