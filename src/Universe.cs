@@ -29,8 +29,8 @@ namespace GemChase
         {
             // Turns 0.000002 rad per ms, which is 0.002 rad per second, so a full turn takes about
             // 52 minutes.
-            float slogain = 0.000002f * gameTime.ElapsedGameTime.Milliseconds;
-            this.rotation += (Vector3.One * slogain);
+            float rotationStep = 0.000002f * gameTime.ElapsedGameTime.Milliseconds;
+            this.rotation += (Vector3.One * rotationStep);
         }
 
         public override void Draw(Effect Myeffect)
