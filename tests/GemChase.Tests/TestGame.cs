@@ -39,6 +39,16 @@ namespace GemChase.Tests
             return GamePadState.Default;
         }
 
+        /// <summary>
+        /// A meteor shower starts at random; the tests keep it from starting, so that no stray
+        /// meteor hits the ship or the objects under test.
+        /// </summary>
+        protected override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+            MeteorTimer = 0;
+        }
+
         /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>
         public void RunUntil(Func<bool> condition, double seconds = 20)
         {
